@@ -1,0 +1,124 @@
+/*
+ * Metadata dialog for one track with two ways to confirm. Loaded copies the stored model's title,
+ * artist, album, year and genre into text boxes. Both Save and Apply to all rebuild the model from
+ * the boxes, raise their own event with the new model and close with DialogResult true. The ✕
+ * button closes the dialog without raising either event.
+ */
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Cyleto.Converters;
+using Cyleto.MvvM.Models;
+
+namespace Cyleto.MvvM.View._1AudioConversionView
+{
+    /// <summary>
+    /// AudioInformationWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class AudioInformationWindow : Window
+    {
+        //音频信息模型
+        public AudioFileInformationModels _sourceInformationModels { get; set; }
+        //批量应用事件
+        public event Action<AudioFileInformationModels> OnAppliedToAllChanged;
+        //保存修改，打标签中保存功能触发
+        public event Action<AudioFileInformationModels> OnSaveChanged;
+        /// <summary>
+        /// 构造函数，使用传入的音频信息模型tempinformationModels，初始化界面。
+        /// </summary>
+        /// <param name="tempinformationModels"></param>
+        public AudioInformationWindow(AudioFileInformationModels tempinformationModels)
+        {
+            InitializeComponent();
+            // Loaded fires only after the window is shown, so the model assigned below is already
+            // set when the handler fills the boxes.
+            this.Loaded += AudioInformationWindow_Loaded;
+            this._sourceInformationModels = tempinformationModels;
+        }
+        /// <summary>
+        /// 界面加载时想修改信息界面中传入信息
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void AudioInformationWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            Win32_WindowHandle.CenterWindowToTarget(this, 0);
+            // The model given to the constructor must be non-null; each field is copied into its
+            // box as it is.
+            TbxTitle.Text = this._sourceInformationModels.Title;
+            TbxArtist.Text = this._sourceInformationModels.Artist;
+            TbxAlbum.Text = this._sourceInformationModels.Album;
+            TbxYear.Text = this._sourceInformationModels.Year;
+            TbxGenre.Text = this._sourceInformationModels.Genre;
+        }
+        /// <summary>
+        /// 关闭按钮事件
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void BtnShutdown_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+        /// <summary>
+        /// 批量应用按钮事件
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void BtnAppliedToAll_Click(object sender, RoutedEventArgs e)
+        {
+            // This button does the same rebuild as Save but raises a different event. Both buttons
+            // close with DialogResult true, so the caller can tell them apart only by which event
+            // fired.
+            this.SetSourceInformation();
+            if (this.OnAppliedToAllChanged != null)
+            {
+                this.OnAppliedToAllChanged(this._sourceInformationModels);
+            }
+            this.DialogResult = true;
+        }
+        /// <summary>
+        /// 保存按钮事件
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void BtnSave_Click(object sender, RoutedEventArgs e)
+        {
+            // The model the caller passed in is not edited; the event argument is a new object
+            // built from the boxes.
+            this.SetSourceInformation();
+            if (this.OnSaveChanged != null)
+            {
+                this.OnSaveChanged(this._sourceInformationModels);
+            }
+            this.DialogResult = true;
+        }
+        /// <summary>
+        /// 设置元数据信息并保存
+        /// </summary>
+        public void SetSourceInformation()
+        {
+            // Arguments go in the order title, artist, album, year, genre, matching the boxes.
+            this._sourceInformationModels = new AudioFileInformationModels(TbxTitle.Text, TbxArtist.Text, TbxAlbum.Text,
+                                                                            TbxYear.Text, TbxGenre.Text);
+        }
+        /// <summary>
+        /// 顶部条的鼠标事件
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void Border_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                // The window has no system title bar, so the top border drags it; DragMove throws
+                // when the left button is not down, and that is ignored.
+                this.DragMove();
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}
