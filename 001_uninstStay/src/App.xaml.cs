@@ -95,7 +95,7 @@ namespace uninstStay
             {
                 if (!isNewInstance)
                 {
-                    LogHelpBase.LogExceptionLog("程序已经启动！", "logmsg_log");
+                    LogHelpBase.LogException("程序已经启动！", "logmsg_log");
                     Environment.Exit(0);
                 }
             }

@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows;
 using System.Xml.Linq;
 
-using uninstStay.MvvM.Model;
 
 namespace uninstStay
 {

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using uninstStay.MvvM.Model;
+using Cyleto.MvvM.Models;
 
 namespace uninstStay
 {
@@ -61,7 +61,7 @@ namespace uninstStay
             }
             catch (System.Exception ex)
             {
-                LogHelpBase.LogException(ex, logType: "error_log");
+                LogHelpBase.LogException(ex, "error_log");
                 return string.Empty;
             }
         }
@@ -127,7 +127,7 @@ namespace uninstStay
             }
             catch (Exception ex)
             {
-                LogHelpBase.LogException(ex, logType: "error_log");
+                LogHelpBase.LogException(ex, "error_log");
             }
             return string.Empty;
         }
@@ -169,7 +169,7 @@ namespace uninstStay
                 if (objuser != null)
                 {
                     //json解密后返回json
-                    string text = EncryptionHelperBase.Decrypt(objuser.ToString());
+                    string text = Cyleto.EncryptionHelperBase.Decrypt(objuser.ToString());
                     if (!string.IsNullOrWhiteSpace(text)) return JsonConvert.DeserializeObject<UserConfingModel>(text);
                 }
                 return null;
@@ -284,7 +284,7 @@ namespace uninstStay
         public static object ObjFilelock { set; get; } = new object();
         private static int GetFreeTimesNumBer()
         {
-            object json = OpenVipGuidHelperBase.FreeTimesHelperBase.GetFreeTimesData();
+            object json = FreeTimesHelperBase.GetFreeTimesData();
             if (!(json.ToString() == "-1"))
             {
                 if (int.TryParse(json.ToString(), out int result)) return result;
@@ -292,7 +292,7 @@ namespace uninstStay
             return 0;
         }
         //获取全局OpenVipGuid
-        public static string GlobaOpenVipGuid = OpenVipGuidHelperBase.NoLoginHelperBase.GetGlobaOpenVipGuidData();
+        public static string GlobaOpenVipGuid = NoLoginHelperBase.GetGlobaOpenVipGuidData();
         /// <summary>
         /// 获取用户VIP状态
         /// </summary>
@@ -346,7 +346,7 @@ namespace uninstStay
                             }
                             SettingsDefaultHelpBase.IsLogin = true;
 
-                            UserConfigHelperBase.SetUserData(EncryptionHelperBase.Encrypt(JsonConvert.SerializeObject(UserConfig)));
+                            UserConfigHelperBase.SetUserData(Cyleto.EncryptionHelperBase.Encrypt(JsonConvert.SerializeObject(UserConfig)));
                         }
                     }
                     catch
@@ -363,6 +363,127 @@ namespace uninstStay
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// ffmpeg.exe 和 ffprobe.exe 所在的文件夹（程序旁边）
+        /// </summary>
+        public static string FfmpegToolPath = Path.Combine(BaseDirectory, "ffmpeg");
+        /// <summary>
+        /// 片头片尾音频（非会员的输出前后各加一段）
+        /// </summary>
+        public static string SloganDefaultPath = Path.Combine(BaseDirectory, "Tool", "Slogan.aiff");
+        /// <summary>
+        /// 临时文件夹：转换中间的aiff文件、分割片段、silk解码
+        /// </summary>
+        public static string AiffFilePath = Path.Combine(Path.GetTempPath(), Title, "Aiff");
+        public static string Segmentation_Path = Path.Combine(Path.GetTempPath(), Title, "Segmentation");
+        public static string Silk_Path = Path.Combine(Path.GetTempPath(), Title, "Silk");
+        /// <summary>
+        /// 保存路径不可用时的默认输出文件夹
+        /// </summary>
+        public static string OutDefaultPath = Path.Combine(MyDocuments, "输出文件");
+        /// <summary>
+        /// 保存路径选项：Id 0 原文件夹，Id 1 选择文件夹，Id -1 已选择的文件夹（保存在SaveFilePath）
+        /// </summary>
+        public static List<GlobalComboBox> SaveFilePathArray = GetSaveFilePathArray();
+
+        private static List<GlobalComboBox> GetSaveFilePathArray()
+        {
+            List<GlobalComboBox> list = new List<GlobalComboBox>()
+            {
+                new GlobalComboBox(0, "原文件夹", ""),
+                new GlobalComboBox(1, "自定义文件夹", "")
+            };
+            try
+            {
+                if (File.Exists(SaveFilePath))
+                {
+                    string path = File.ReadAllText(SaveFilePath).Trim();
+                    if (!string.IsNullOrWhiteSpace(path))
+                    {
+                        list[0] = new GlobalComboBox(-1, path, path);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelpBase.LogException(ex, "error_log");
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// 已选择的保存文件夹不存在时询问用户：true 继续使用，false 改回原文件夹，null 取消
+        /// </summary>
+        public static bool? NoFileSaveWindow(string path)
+        {
+            if (Directory.Exists(path))
+            {
+                return true;
+            }
+            bool? result = null;
+            Cyleto.StaticForm.NoFileSavePathWindow window = new Cyleto.StaticForm.NoFileSavePathWindow();
+            window.OnSaveFileChanged += () =>
+            {
+                SaveFilePathArray[0] = new GlobalComboBox(0, "原文件夹", "");
+                File.Delete(SaveFilePath);
+                result = false;
+            };
+            window.Owner = System.Windows.Application.Current?.MainWindow;
+            window.ShowDialog();
+            return result;
+        }
+
+        /// <summary>
+        /// 设备绑定的账户（deviceuser.config）
+        /// </summary>
+        public static UserConfingModel GetDeviceuser()
+        {
+            try
+            {
+                object objuser = DeviceUserConfigHelperBase.GetUserData();
+                if (objuser != null)
+                {
+                    string text = Cyleto.EncryptionHelperBase.Decrypt(objuser.ToString());
+                    if (!string.IsNullOrWhiteSpace(text)) return JsonConvert.DeserializeObject<UserConfingModel>(text);
+                }
+            }
+            catch
+            {
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// 上次的登录方式（loginmethod.config）：2 微信，3 手机
+        /// </summary>
+        public static int? GetLoginMethod()
+        {
+            object method = LoginMethodConfigHelperBase.GetUserData();
+            if (method != null && int.TryParse(method.ToString().Trim(), out int result))
+            {
+                return result;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// 删除临时文件夹
+        /// </summary>
+        public static void DeleteFolePath()
+        {
+            foreach (string path in new[] { AiffFilePath, Segmentation_Path, Silk_Path })
+            {
+                try
+                {
+                    if (Directory.Exists(path)) Directory.Delete(path, true);
+                }
+                catch (Exception ex)
+                {
+                    LogHelpBase.LogException(ex, "error_log");
+                }
+            }
         }
     }
 }

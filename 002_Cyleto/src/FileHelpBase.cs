@@ -5,6 +5,7 @@ namespace Cyleto
     using System.Diagnostics;
     using System.IO;
     using System.Linq;
+    using System.Runtime.InteropServices;
     using System.Security.AccessControl;
     using System.Security.Principal;
     using System.Threading;
@@ -248,6 +249,41 @@ namespace Cyleto
             }
         }
 
+
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+        private static extern int SHParseDisplayName(string pszName, IntPtr pbc, out IntPtr ppidl, uint sfgaoIn, out uint psfgaoOut);
+        [DllImport("shell32.dll")]
+        private static extern int SHOpenFolderAndSelectItems(IntPtr pidlFolder, uint cidl, IntPtr[] apidl, uint dwFlags);
+        [DllImport("ole32.dll")]
+        private static extern void CoTaskMemFree(IntPtr pv);
+
+        /// <summary>
+        /// 打开文件夹并选中其中的多个文件
+        /// </summary>
+        /// <param name="folderPath"></param>
+        /// <param name="filePaths"></param>
+        public static void OpenFolderAndSelectFiles(string folderPath, string[] filePaths)
+        {
+            if (SHParseDisplayName(folderPath, IntPtr.Zero, out IntPtr folder, 0, out _) != 0)
+            {
+                OpenFolderProcessStart(folderPath);
+                return;
+            }
+            List<IntPtr> items = new List<IntPtr>();
+            try
+            {
+                foreach (string file in filePaths)
+                {
+                    if (SHParseDisplayName(file, IntPtr.Zero, out IntPtr item, 0, out _) == 0) items.Add(item);
+                }
+                SHOpenFolderAndSelectItems(folder, (uint)items.Count, items.ToArray(), 0);
+            }
+            finally
+            {
+                items.ForEach(CoTaskMemFree);
+                CoTaskMemFree(folder);
+            }
+        }
 
         /// <summary>
         /// 重命名方法:如果path='C:\\path\\abc.txt'，操作如下

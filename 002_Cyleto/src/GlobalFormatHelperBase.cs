@@ -4,7 +4,6 @@
  * flag test as an extension method. Each method is independent and keeps no state.
  */
 #nullable enable
-using QuanLiAll;
 using System;
 using System.Windows.Controls;
 

@@ -7,8 +7,6 @@
  */
 #nullable enable
 using IWshRuntimeLibrary;
-using Cyleto.Model;
-using Cyleto.Pages;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

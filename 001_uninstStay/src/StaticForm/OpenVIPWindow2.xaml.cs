@@ -26,7 +26,8 @@ using System.Windows.Threading;
 using System.Windows.Interop;
 using ThoughtWorks.QRCode.Codec;
 using uninstStay;
-using uninstStay.MvvM.Model;
+using Cyleto.MvvM.Models;
+using Cyleto.MvvM.VM;
 using uninstStay.MvvM.VM;
 using Newtonsoft.Json.Linq;
 using Application = System.Windows.Application;
@@ -182,7 +183,7 @@ namespace uninstStay.StaticForm
                         AssemblyInfoHelpBase.UserConfig = userData;
                         SettingsDefaultHelpBase.IsLogin = true;
                         // Persists the same model that is held in memory, as encrypted JSON.
-                        UserConfigHelperBase.SetUserData(EncryptionHelperBase.Encrypt(Newtonsoft.Json.JsonConvert.SerializeObject(userData)));
+                        UserConfigHelperBase.SetUserData(Cyleto.EncryptionHelperBase.Encrypt(Newtonsoft.Json.JsonConvert.SerializeObject(userData)));
                     }
                     #endregion
                 }));
@@ -206,8 +207,8 @@ namespace uninstStay.StaticForm
                     #endregion
 
                     // The trial flag is cleared even when the sync was skipped or returned null.
-                    Properties.Settings.Default.IsTrial = false;
-                    Properties.Settings.Default.Save();
+                    Cyleto.Properties.Settings.Default.IsTrial = false;
+                    Cyleto.Properties.Settings.Default.Save();
 
                     this.Close();
                 }));
@@ -480,7 +481,7 @@ namespace uninstStay.StaticForm
 
 
                             tempPath = Path.Combine(Path.GetTempPath(), AssemblyInfoHelpBase.Title);
-                            FileHelperBase.CreateDirectory(tempPath);
+                            FileHelpBase.CreateDirectory(tempPath);
 
                             // Each code gets a new GUID file name, so switching wallets never
                             // overwrites an image the binding may still be showing.

@@ -12,6 +12,7 @@ using System.Windows.Media.Imaging;//创建位图图像
 using System.Windows.Media.Effects;
 using System.Windows.Interop;//HwndSource，Source属性
 using WPF = global::System.Windows.Controls;//<=preview =2数据网格
+using Cyleto.StaticForm;
 
 
 namespace uninstStay.StaticForm
@@ -73,7 +74,7 @@ namespace uninstStay.StaticForm
                 {
                     // The folder comes from the first path only, so all files are expected to
                     // share that directory.
-                    FileHelperBase.OpenFolderAndSelectFiles(Path.GetDirectoryName(this.OutFilePath[0]), this.OutFilePath);
+                    FileHelpBase.OpenFolderAndSelectFiles(Path.GetDirectoryName(this.OutFilePath[0]), this.OutFilePath);
                 }
             }
             catch

@@ -11,7 +11,7 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Path = System.IO.Path;
 
-namespace uninstStay.StaticForm
+namespace Cyleto.StaticForm
 {
     public partial class WarningMessageWindow : Window
     {

@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Drawing;
 using ThoughtWorks.QRCode.Codec;
-using Cyleto.MvvM.VM.OpenVIPVM;
+using static Cyleto.MvvM.VM.OpenVIPVM;
 using System.Timers;
 using System.Threading;
 using System.Windows.Input;

@@ -11,7 +11,7 @@ using Microsoft.Win32;
 using Cyleto.MvvM.Models;
 using Cyleto.MvvM.VM;
 using Cyleto.MvvM.VM.Logins;
-using Cyleto.MvvM.VM.OpenVIPVM;
+using static Cyleto.MvvM.VM.OpenVIPVM;
 using Newtonsoft.Json;
 using resourcelibrary;
 using System;

@@ -10,7 +10,6 @@
  */
 using Cyleto.MvvM.Models;
 using Cyleto.MvvM.VM;
-using Cyleto.MvvM.VM._1VideoConversion;
 using Cyleto.Properties;
 using Newtonsoft.Json;
 using System;
@@ -24,20 +23,15 @@ using System.Windows;
 using System.Runtime.InteropServices;
 using System.Windows.Controls;
 using ThoughtWorks.QRCode.Codec;
-using System.Web.UI.WebControls;
-using Cyleto.MvvM.Models._1VideoConversion;
 using Microsoft.Win32;
 using Cyleto.Globals;
 using System.Windows.Media.Animation;
 using System.IO;
-using Cyleto.Views;
 using System.Windows.Input;
 using System.Resources;
 using System.Web;
 using System.Windows.Media;
 using System.Net.NetworkInformation;
-using System.Web.UI;
-using Cyleto.Views.Dialog;
 
 namespace Cyleto.MvvM.VM
 {

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Cyleto.Globals;
 using Cyleto.MvvM.Models;
 using ThoughtWorks.QRCode.Codec;
-using ThoughtWorks.QRCode.Codec.Data;
 using WinFormC = System.Windows.Forms;
 
 namespace Cyleto.MvvM.VM.Logins

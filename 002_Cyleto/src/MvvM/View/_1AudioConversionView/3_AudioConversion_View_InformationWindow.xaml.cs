@@ -8,7 +8,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Cyleto.Converters;
 using Cyleto.MvvM.Models;
 
 namespace Cyleto.MvvM.View._1AudioConversionView
