@@ -910,7 +910,7 @@ namespace Cyleto
         private void OutLogin() 
         {
             // 从绑定的设备账户登录查看是否是会员
-            UserConfingModel? modTo = AssemblyInfoHelpBase.Deviceuser();
+            UserConfingModel? modTo = AssemblyInfoHelpBase.GetDeviceuser();
 			if (modTo != null)
 			{
 				//看看绑定的账户是会员吗？
@@ -1091,7 +1091,7 @@ namespace Cyleto
                         // maxInstances is 1, so the next server instance can only be created after
                         // this one is disposed at the end of the pass, which the using declaration
                         // ensures.
-                        using var pipeServer = new NamedPipeServerStream(
+                        using var pipeServer = NamedPipeServerStreamAcl.Create(
                             App.PipeName,
                             PipeDirection.In,
                             1,
