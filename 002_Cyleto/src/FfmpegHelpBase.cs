@@ -837,9 +837,10 @@ namespace Cyleto
                 process.BeginErrorReadLine();
                 // Blocks the caller until ffmpeg exits and the asynchronous stderr reader has
                 // drained, so Successful already reflects every parsed line when this method
-                // returns.
+                // returns. ffmpeg exits with 0 on success; any other exit code makes the return
+                // value false.
                 process.WaitForExit();
-                if (process?.ExitCode != 1)
+                if (process?.ExitCode != 0)
                 {
                     Successful = false;
                 }
@@ -1798,7 +1799,7 @@ namespace Cyleto
                 var outputFormat = itemVM.OutputFormatItem;
                 int sampleRate = (int)itemVM.SampleRate;
                 int channel = (int)itemVM.Channels;
-                int bitrate = (int)itemVM.BitRate;
+                int bitrate = (int)itemVM.BitRate / 1000;
                 // Output parameters come only from the probed source values, so whatever the
                 // validator returns is used unconditionally below.
                 AudioConfigValidatorHelpBase.ValidateAndFixConfig(outputFormat.CbxDCGSItem.Note, sampleRate, channel, bitrate, out ConfigOptionItemModels config);

@@ -180,9 +180,10 @@ namespace Cyleto.MvvM.View._1AudioConversionView
             {
                 // Comparing text first stops a loop with slider_ValueChanged: after the slider
                 // sets "43", the text already matches and the slider is left alone.
-                if (slider.Value.ToString() != numberTbx.Text)
+                // An empty or partial entry (e.g. "" while retyping) leaves the slider alone.
+                if (slider.Value.ToString() != numberTbx.Text && double.TryParse(numberTbx.Text, out double value))
                 {
-                    slider.Value = double.Parse((numberTbx.Text).ToString());
+                    slider.Value = value;
                 }
             }
         }
@@ -215,8 +216,8 @@ namespace Cyleto.MvvM.View._1AudioConversionView
             CbxZL.SelectedItem = formatHelpBase.CbxZLItem;
             CbxSD.SelectedItem = formatHelpBase.CbxSDItem;
             slider.Value = formatHelpBase.Volume;
-            // If the stored folder differs from slot 0, it replaces slot 0 and the list is
-            // rebound; otherwise the existing entry is selected.
+            // If the stored folder differs from slot 0, it replaces slot 0, the list is rebound
+            // and it is selected; otherwise slot 0 is selected.
             if (_saveFilePathArray[0].Note != formatHelpBase.CmbSaveSelectItem.Note)
             {
                 _saveFilePathArray.Remove(_saveFilePathArray[0]);
@@ -224,11 +225,15 @@ namespace Cyleto.MvvM.View._1AudioConversionView
 
                 CmbSaveSelect.ItemsSource = null;
                 CmbSaveSelect.ItemsSource = _saveFilePathArray;
+                // Rebinding clears the selection; without this SetSourceFormatHelpBase would
+                // store a null folder.
+                CmbSaveSelect.SelectedItem = formatHelpBase.CmbSaveSelectItem;
             }
             else
             {
-                CmbSaveSelect.SelectedItem = formatHelpBase.CmbSaveSelectItem;
-
+                // Slot 0 holds the same folder, though possibly as another instance (e.g. after
+                // NoFileSaveWindow replaced it), so it is selected by index.
+                CmbSaveSelect.SelectedIndex = 0;
             }
             _sourceFormatHelpBase = formatHelpBase;
         }
