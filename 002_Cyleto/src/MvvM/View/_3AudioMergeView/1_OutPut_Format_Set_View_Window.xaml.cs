@@ -4,10 +4,10 @@
  * and either a target size or a preset bitrate. The slider is a fraction from 0.1 to 1 of the
  * source size and writes the MB text box, which clamps itself to Minimum and Maxnum. Save runs
  * SetAudioMergeItem, which writes the format and mode back into the item and builds a size or
- * bitrate settings object for OnSaveSetChange. Start raises only OnConversionChange, and both
- * buttons close the dialog with DialogResult true.
+ * bitrate settings object for OnSaveSetChange. Start runs SetAudioMergeItem as well and hands
+ * the same settings object to OnConversionChange, and both buttons close the dialog with
+ * DialogResult true.
  */
-using GlobalToolsNS;
 using Cyleto.MvvM.Models._3AudioMerge;
 using Cyleto.MvvM.VM._3AudioMerge;
 using Newtonsoft.Json;
@@ -18,11 +18,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Cyleto.Converters;
-using ffmpegWorker;
 using System.Windows.Media.Animation;
-using StudioWorkroom;
-using Cyleto.Command;
 
 namespace Cyleto.MvvM.View._3AudioMergeView
 {
@@ -49,8 +45,8 @@ namespace Cyleto.MvvM.View._3AudioMergeView
         //设置参数界面，保存设置和开始处理后触发的事件
         public event Action<object> OnSaveSetChange;
         /// <summary>
-        /// Raised with a null argument by the start button, so unlike OnSaveSetChange it carries no
-        /// settings, and SetAudioMergeItem is not run on that path.
+        /// Raised by the start button with the same settings object as OnSaveSetChange (the
+        /// settings are written before the item starts).
         /// </summary>
         public event Action<object> OnConversionChange;
         /// <summary>
@@ -135,10 +131,11 @@ namespace Cyleto.MvvM.View._3AudioMergeView
         /// <param name="e"></param>
         private void BtnConversion_Click(object sender, RoutedEventArgs e)
         {
-            //触发事件
+            //先保存设置再触发事件，开始压缩使用界面上的参数
+            var mergeItem = SetAudioMergeItem();
             if (OnConversionChange != null)
             {
-                OnConversionChange(null);
+                OnConversionChange(mergeItem);
             }
             this.DialogResult = true;
         }
@@ -266,11 +263,15 @@ namespace Cyleto.MvvM.View._3AudioMergeView
         /// <param name="e"></param>
         private void numberTbx_TextChanged(object sender, TextChangedEventArgs e)
         {
+            // SourceVM is null until Set_3AudioMergeItemVM has set the bounds. Empty or
+            // unfinished text (e.g. while the user clears the box) is left alone instead of
+            // throwing out of the handler.
+            if (SourceVM == null || !double.TryParse(numberTbx.Text, out double x))
+            {
+                return;
+            }
             try
             {
-                // Parse uses the current culture; empty or non-numeric text makes it throw, and
-                // the catch rethrows the exception unchanged.
-                var x = double.Parse(numberTbx.Text.ToString());
                 // An out-of-range value is replaced with the nearer bound, and writing Text
                 // re-enters this handler once with the in-range value. For example, with Minimum
                 // 5.00, typing 3 turns the text into 5.00. The slider is not moved to match.
