@@ -212,8 +212,7 @@ namespace Cyleto.MvvM.VM._6LyricsConversion
             }
         }
         /// <summary>
-        /// Raises no PropertyChanged for itself; only the ErrorVis change notifies. The error
-        /// marker shows only for 转换失败, and every other state hides it.
+        /// The error marker shows only for 转换失败, and every other state hides it.
         /// </summary>
         public LyricsConversionStateType LyricsConversionStateEnum
         {
@@ -221,6 +220,7 @@ namespace Cyleto.MvvM.VM._6LyricsConversion
             set
             {
                 _LyricsConversionStateEnum = value;
+                OnPropertyChanged(nameof(LyricsConversionStateEnum));
                 if (value == LyricsConversionStateType.转换失败)
                 {
                     ErrorVis = Visibility.Visible;
