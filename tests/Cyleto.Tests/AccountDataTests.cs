@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Xml.Linq;
 using Cyleto.MvvM.Models;
 using Newtonsoft.Json;
@@ -36,6 +35,14 @@ namespace Cyleto.Tests
             Assert.NotEqual(json, text);
             var back = JsonConvert.DeserializeObject<UserConfingModel>(Cyleto.EncryptionHelperBase.Decrypt(text));
             Assert.Equal(("abc", "13800000000", "3"), (back.openid, back.username, back.logintype));
+        }
+
+        [Fact]
+        public void Account_request_body_escapes_every_value()
+        {
+            var values = new System.Collections.Generic.Dictionary<string, string>() { { "openid", "a b" }, { "username", "张三&1" } };
+
+            Assert.Equal("openid=a%20b&username=%E5%BC%A0%E4%B8%89%261", HttpHelper.ToFormUrlEncodedString(values));
         }
     }
 }
