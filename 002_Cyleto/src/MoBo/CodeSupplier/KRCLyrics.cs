@@ -3,8 +3,8 @@
  * KRC 文件 = 4 字节文件头 "krc1" + 用 16 字节密钥逐字节异或过的 zlib 压缩数据，解压后是 UTF-8 文本：
  * 标签行 [ti:..] [ar:..] [al:..] [by:..] [offset:..] [language:..] 等，
  * 歌词行 [行开始毫秒,行时长毫秒]<字偏移,字时长,0>字<...>字...。
- * LoadFromFile 读文件、解密、解压、解析；SaveToFileLRC 按 [mm:ss.xx]文本 写出 LRC。
- * 数据不是 zlib 时，SharpZipLib 抛出消息为 "Header checksum illegal" 的异常，这里不捕获也不包装，
+ * LoadFromFile 读文件、跳过文件头、解密、解压、解析；SaveToFileLRC 按 [mm:ss.xx]文本 写出 LRC。
+ * 文件头不做校验：数据不是 zlib 时（如改名为 .krc 的 LRC 文本），SharpZipLib 抛出消息为 "Header checksum illegal" 的异常，这里不捕获也不包装，
  * 歌词转换页面靠这条消息把文件当作"未压缩"原样复制。
  */
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
@@ -23,9 +23,9 @@ namespace Cyleto.MoBo.CodeSupplier
     public class KRCLyrics
     {
         /// <summary>
-        /// KRC 文件头 "krc1"。
+        /// KRC 文件头（"krc1"）的字节数，读取时跳过。
         /// </summary>
-        private static readonly byte[] KrcHeader = { (byte)'k', (byte)'r', (byte)'c', (byte)'1' };
+        private const int KrcHeaderLength = 4;
 
         /// <summary>
         /// KRC 格式使用的异或密钥。
@@ -58,7 +58,6 @@ namespace Cyleto.MoBo.CodeSupplier
 
         /// <summary>
         /// 从 KRC 文件加载歌词。
-        /// <para>文件没有 "krc1" 文件头时抛出 InvalidDataException（页面按失败处理并提示）。</para>
         /// <para>解密后的数据不是 zlib 时抛出 SharpZipLib 的 "Header checksum illegal" 异常（页面会原样复制文件）。</para>
         /// <para>取消时不抛异常，停止解析并返回 null，由页面随后检查令牌按"取消"处理。</para>
         /// </summary>
@@ -77,19 +76,11 @@ namespace Cyleto.MoBo.CodeSupplier
 
             byte[] data = File.ReadAllBytes(path);
 
-            // 校验文件头
-            if (data.Length < KrcHeader.Length
-                || data[0] != KrcHeader[0] || data[1] != KrcHeader[1]
-                || data[2] != KrcHeader[2] || data[3] != KrcHeader[3])
-            {
-                throw new InvalidDataException($"不是有效的 KRC 歌词文件（缺少 krc1 文件头）：{path}");
-            }
-
-            // 去掉文件头后逐字节异或解密
-            byte[] masked = new byte[data.Length - KrcHeader.Length];
+            // 跳过 4 字节文件头后逐字节异或解密
+            byte[] masked = new byte[data.Length - KrcHeaderLength];
             for (int i = 0; i < masked.Length; i++)
             {
-                masked[i] = (byte)(data[i + KrcHeader.Length] ^ KrcKey[i % KrcKey.Length]);
+                masked[i] = (byte)(data[i + KrcHeaderLength] ^ KrcKey[i % KrcKey.Length]);
             }
 
             // zlib 解压；不是 zlib 数据时 SharpZipLib 抛出 "Header checksum illegal"，不捕获
