@@ -9,7 +9,7 @@ namespace Cyleto
         {
             try
             {
-                Process.Start(navigateUri);
+                Process.Start(new ProcessStartInfo(navigateUri) { UseShellExecute = true });
             }
             catch (Exception)
             {

@@ -429,12 +429,16 @@ namespace Cyleto
         }
 
         /// <summary>
+        /// 鼠标在按钮或Popup上，移入Popup时保持打开
+        /// </summary>
+        private bool _isHoveringOverPopupAI = false;
+
+        /// <summary>
         /// 小爱语伴Popup鼠标进入事件
         /// </summary>
         private void btnAI_MouseEnter(object sender, MouseEventArgs e)
         {
-            // The popup is open only while the pointer is over BtnAI; leaving the button closes it
-            // again.
+            _isHoveringOverPopupAI = true;
             PopupAI.IsOpen = true;
         }
 
@@ -443,7 +447,36 @@ namespace Cyleto
         /// </summary>
         private void btnAI_MouseLeave(object sender, MouseEventArgs e)
         {
-            PopupAI.IsOpen = false;
+            _isHoveringOverPopupAI = false;
+            ClosePopupAIDelayed();
+        }
+
+        private void PopupAI_MouseEnter(object sender, MouseEventArgs e)
+        {
+            _isHoveringOverPopupAI = true;
+        }
+
+        private void PopupAI_MouseLeave(object sender, MouseEventArgs e)
+        {
+            _isHoveringOverPopupAI = false;
+            ClosePopupAIDelayed();
+        }
+
+        /// <summary>
+        /// 300 毫秒后鼠标不在按钮和Popup上时关闭Popup
+        /// </summary>
+        private void ClosePopupAIDelayed()
+        {
+            Task.Factory.StartNew(() => System.Threading.Thread.Sleep(300)).ContinueWith((_ =>
+            {
+                this.Dispatcher.Invoke(new Action(() =>
+                {
+                    if (!_isHoveringOverPopupAI)
+                    {
+                        PopupAI.IsOpen = false;
+                    }
+                }), null);
+            }));
         }
 
         /// <summary>
