@@ -109,6 +109,15 @@ namespace Cyleto.StaticForm
             try
             {
                 OnOpenVIPChanged?.Invoke();
+                //打开会员窗口
+                var win = new OpenVIPWindow();
+                try
+                {
+                    win.Owner = MainWindow.Pub_Initialize;
+                }
+                catch { }
+                win.Closed += (s, args) => MainWindow.Pub_Initialize.Activate();
+                win.Show();
             }
             catch { }
             finally

@@ -1675,8 +1675,9 @@ namespace Cyleto.MvvM.View
                     }
                     wd.OnCloseVIPChanged += delegate ()
                     {
+                        MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed);
                     };
-                    // OnOpenVIPChanged hides the mask itself; otherwise a false dialog result
+                    // Either button's event hides the mask itself; otherwise a false dialog result
                     // hides it after the window closes.
                     wd.OnOpenVIPChanged += delegate ()
                     {

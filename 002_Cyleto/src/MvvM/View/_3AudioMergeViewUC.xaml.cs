@@ -102,7 +102,7 @@ namespace Cyleto.MvvM.View
                         conveN.Owner = MainWindow.Pub_Initialize;
                     }
                     catch { }
-                    conveN.OnCloseVIPChanged += new System.Action(() => { });
+                    conveN.OnCloseVIPChanged += new System.Action(() => { MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed); });
                     conveN.OnOpenVIPChanged += new System.Action(() => { MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed); });
                     if (conveN.ShowDialog() != true)
                     {
