@@ -23,6 +23,8 @@ namespace Cyleto.MvvM.VM.Logins
     public partial class PhoneUC : UserControl
     {
         private int VerificationCode;
+        private string VerificationPhone;
+        private CultureInfo _previousInputLanguage;
         private InputLanguageManager _inputLanguageManager;
         public delegate void ScanCodeSuccessEventHandler();
         public event ScanCodeSuccessEventHandler ScanCodeSuccessChange;
@@ -36,7 +38,7 @@ namespace Cyleto.MvvM.VM.Logins
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            if (!object.Equals(VerificationCode.ToString(), txtCode.Text))
+            if (txtPhoneNum.Text.Trim() != VerificationPhone || !object.Equals(VerificationCode.ToString(), txtCode.Text))
             {
                 MessageBox.Show("验证码错误， 请检查!", "登录提示", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
@@ -76,6 +78,11 @@ namespace Cyleto.MvvM.VM.Logins
                     formContent = HttpHelper.ToFormUrlEncodedString(parameters);
                     returnResult = HttpHelper.PostFormUrlEncoded("http://www.musicservice.example/newproject/users.ashx", formContent);
                     loginState = JsonConvert.DeserializeObject<LoginStateModel>(returnResult);
+                    if (loginState == null || loginState.result != 200)
+                    {
+                        FailureChange?.Invoke();
+                        return;
+                    }
                 }
                 UserConfingModel uconfig = new UserConfingModel
                 {
@@ -115,6 +122,7 @@ namespace Cyleto.MvvM.VM.Logins
                 rng.GetBytes(randomBytes);
             }
             VerificationCode = 1000 + (int)(BitConverter.ToUInt32(randomBytes, 0) % 9000);
+            VerificationPhone = txtPhoneNum.Text.Trim();
             var parameters = new Dictionary<string, string> { { "code", VerificationCode.ToString() }, { "phone", txtPhoneNum.Text.Trim() }, { "pdfkey", "YOUR_SMS_KEY" } };
             var formContent = HttpHelper.ToFormUrlEncodedString(parameters);
             HttpHelper.PostFormUrlEncoded("http://www.musicservice.example/newproject/phonesms.ashx", formContent);
@@ -151,6 +159,7 @@ namespace Cyleto.MvvM.VM.Logins
             //改变输入法为英文
             try
             {
+                _previousInputLanguage = _inputLanguageManager.CurrentInputLanguage;
                 CultureInfo cul = new CultureInfo("en-US");
                 _inputLanguageManager.CurrentInputLanguage = cul;
             }
@@ -161,10 +170,10 @@ namespace Cyleto.MvvM.VM.Logins
 
         private void EnglishTextBox_LostFocus(object sender, RoutedEventArgs e)
         {
-            //改变输入法为中文
+            //恢复获得焦点前的输入法（如中文）
             try
             {
-                CultureInfo cul = InputLanguageManager.Current.CurrentInputLanguage;
+                CultureInfo cul = _previousInputLanguage;
                 _inputLanguageManager.CurrentInputLanguage = cul;
             }
             catch

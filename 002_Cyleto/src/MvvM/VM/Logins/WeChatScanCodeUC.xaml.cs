@@ -27,6 +27,7 @@ namespace Cyleto.MvvM.VM.Logins
         private WindowsFormsHost windowsFormsHost;
         private GeckoWebBrowser browser_wxcode;
         private bool IsScanCode = false;
+        private bool IsDocumentCompletedHooked = false;
         string src = "";
         private GeckoWebBrowser browser_wxcode2;
 
@@ -114,8 +115,12 @@ namespace Cyleto.MvvM.VM.Logins
             {
                 if (IsScanCode || string.IsNullOrEmpty(src))
                 {
+                    src = "";
                     CreateQR();
                 }
+                // 控件每次显示都会触发 Loaded，回调只挂一次
+                if (IsDocumentCompletedHooked) return;
+                IsDocumentCompletedHooked = true;
                 browser_wxcode.DocumentCompleted += (s, eg) =>
                 {
                     try
@@ -183,7 +188,7 @@ namespace Cyleto.MvvM.VM.Logins
             if (!string.IsNullOrEmpty(code))
             {
                 //通过code获取微信用户的token
-                string returnResult = HttpHelper.Get($"http://api.weixin.qq.com/sns/oauth2/access_token?appid={AppID}&secret={AppSecret}&code={code}&grant_type=authorization_code");
+                string returnResult = HttpHelper.Get($"https://api.weixin.qq.com/sns/oauth2/access_token?appid={AppID}&secret={AppSecret}&code={code}&grant_type=authorization_code");
                 if (!string.IsNullOrEmpty(returnResult))
                 {
                     OAuth_Token oAuth_Token = JsonConvert.DeserializeObject<OAuth_Token>(returnResult);
@@ -192,7 +197,7 @@ namespace Cyleto.MvvM.VM.Logins
                         return;
                     }
                     //获取用户信息
-                    string returnResult1 = HttpHelper.Get($"http://api.weixin.qq.com/sns/userinfo?access_token={oAuth_Token.access_token}&openid={oAuth_Token.openid}");
+                    string returnResult1 = HttpHelper.Get($"https://api.weixin.qq.com/sns/userinfo?access_token={oAuth_Token.access_token}&openid={oAuth_Token.openid}");
                     if (!string.IsNullOrEmpty(returnResult1))
                     {
                         OAuth_UserInfo userInfo = JsonConvert.DeserializeObject<OAuth_UserInfo>(returnResult1);
@@ -239,6 +244,11 @@ namespace Cyleto.MvvM.VM.Logins
                                 formContent = HttpHelper.ToFormUrlEncodedString(parameters);
                                 userResult = HttpHelper.PostFormUrlEncoded("http://www.musicservice.example/newproject/users.ashx", formContent);
                                 loginState = JsonConvert.DeserializeObject<LoginStateModel>(userResult);
+                                if (loginState == null || loginState.result != 200)
+                                {
+                                    FailureChange?.Invoke();
+                                    return;
+                                }
                                 uconfig = new UserConfingModel
                                 {
                                     username = userInfo.nickname,
