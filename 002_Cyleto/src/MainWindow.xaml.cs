@@ -1110,7 +1110,8 @@ namespace Cyleto
             // App._cancellationTokenSource is checked only between connections, because
             // WaitForConnection blocks. Each pass creates one inbound server that grants the
             // current user full control, reads a single line, and brings the window forward only
-            // when that line is "Activate". A rethrown exception ends the loop and the task.
+            // when that line is "Activate". A failed pass is dropped and the loop waits for the
+            // next connection.
             Task.Factory.StartNew(() =>
             {
                 while (!App._cancellationTokenSource.IsCancellationRequested)
@@ -1151,7 +1152,7 @@ namespace Cyleto
                     }
                     catch (Exception)
                     {
-                        throw;
+                        // 本次连接失败，继续等待下一个连接
                     }
                 }
             }, TaskCreationOptions.LongRunning);

@@ -477,7 +477,7 @@ namespace uninstStay.StaticForm
                         {
                             // Byte mode with medium error correction, drawn at a scale of 5.
                             var qrCode = new QRCodeEncoder() { QRCodeEncodeMode = QRCodeEncoder.ENCODE_MODE.BYTE, QRCodeErrorCorrect = QRCodeEncoder.ERROR_CORRECTION.M, QRCodeVersion = 0, QRCodeScale = 5 };    //  申明二维码的大小
-                            var image = qrCode.Encode(resource.url2, Encoding.Default);          //  生成二维码图片
+                            using var image = qrCode.Encode(resource.url2, Encoding.Default);          //  生成二维码图片
 
 
                             tempPath = Path.Combine(Path.GetTempPath(), AssemblyInfoHelpBase.Title);

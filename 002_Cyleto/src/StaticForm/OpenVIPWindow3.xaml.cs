@@ -404,7 +404,7 @@ namespace Cyleto.StaticForm
                             };
 
                             // 生成二维码
-                            Bitmap bitmap = encoder.Encode(obj.url2, System.Text.Encoding.Default);
+                            using Bitmap bitmap = encoder.Encode(obj.url2, System.Text.Encoding.Default);
 
                             tempPath = Path.Combine(Path.GetTempPath(), AssemblyInfoHelpBase.Title);
                             Directory.CreateDirectory(tempPath);

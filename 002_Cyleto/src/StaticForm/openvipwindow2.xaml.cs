@@ -505,7 +505,7 @@ namespace Cyleto.StaticForm
                             qRCodeEncoder.QRCodeScale = 5;
 
                             // The link text is encoded with the system's default ANSI code page.
-                            System.Drawing.Bitmap img = qRCodeEncoder.Encode(resourceModel.url2, System.Text.Encoding.Default);
+                            using System.Drawing.Bitmap img = qRCodeEncoder.Encode(resourceModel.url2, System.Text.Encoding.Default);
 
                             // A new GUID in "N" format gives every image its own file name, so an
                             // image still shown is never overwritten.

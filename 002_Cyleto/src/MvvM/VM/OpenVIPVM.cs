@@ -510,7 +510,7 @@ namespace Cyleto.MvvM.VM
                             };
                             // The link is encoded in byte mode with error correction M, at 5
                             // pixels per module, using the system default ANSI encoding.
-                            System.Drawing.Bitmap bmp = qrCodeEncoder.Encode(model.url2, System.Text.Encoding.Default);
+                            using System.Drawing.Bitmap bmp = qrCodeEncoder.Encode(model.url2, System.Text.Encoding.Default);
                             tempPath = Path.Combine(Path.GetTempPath(), AssemblyInfoHelpBase.Title);
                             Directory.CreateDirectory(tempPath);
                             // Each request gets a new Guid file name, so PayImgPath changes every
