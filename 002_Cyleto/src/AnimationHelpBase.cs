@@ -3,9 +3,10 @@
  * fades from 0 to 1 over 300 ms. A one-shot DispatcherTimer then waits the given number of
  * seconds, fades the opacity back to 0 and collapses the TextBlock when that fade ends. The timer
  * ticks on the dispatcher of the calling thread, so the caller must be on the thread that owns the
- * TextBlock.
+ * TextBlock. A newer call on the same TextBlock stops the older call's pending timer.
  */
 using System;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
@@ -14,6 +15,9 @@ namespace Cyleto
 {
     public class AnimationHelpBase
     {
+        // 每个 TextBlock 当前待触发的隐藏定时器
+        private static readonly ConditionalWeakTable<System.Windows.Controls.TextBlock, DispatcherTimer> _hideTimers = new ConditionalWeakTable<System.Windows.Controls.TextBlock, DispatcherTimer>();
+
         /// <summary>
         /// 动态展示一个 TextBlock，展示后自动隐藏（带淡入淡出动画）
         /// </summary>
@@ -52,6 +56,10 @@ namespace Cyleto
                 textBlock.BeginAnimation(UIElement.OpacityProperty, fadeOut);
             };
 
+            // 停止同一 TextBlock 上一次调用留下的定时器，避免它提前隐藏新显示的文字
+            if (_hideTimers.TryGetValue(textBlock, out DispatcherTimer oldTimer))
+                oldTimer.Stop();
+            _hideTimers.AddOrUpdate(textBlock, timer);
             timer.Start();
         }
     }

@@ -1,7 +1,7 @@
 /*
  * Keeps the device user text in deviceuser.config in the shared local data folder and reads it
  * back. An IOException during a save redirects the write to the documents folder, and reads look
- * there whenever the primary file is missing. Reading never throws: errors and blank content both
+ * there whenever the primary file is missing or older than that copy. Reading never throws: errors and blank content both
  * give null.
  */
 using Cyleto.MvvM.Models;
@@ -58,11 +58,12 @@ namespace Cyleto
             try
             {
                 var filePath = Path.Combine(temps, UserFileName);
-                // Only a missing primary file triggers the documents-folder lookup. An empty
-                // primary file still wins and yields null.
-                if (!File.Exists(filePath))
+                var docPath = Path.Combine(AssemblyInfoHelpBase.MyDocuments, UserFileName);
+                // A missing primary file, or one written before the documents copy, triggers the
+                // documents-folder lookup. An empty newer primary file still wins and yields null.
+                if (!File.Exists(filePath) || (File.Exists(docPath) && File.GetLastWriteTimeUtc(docPath) > File.GetLastWriteTimeUtc(filePath)))
                 {
-                    filePath = Path.Combine(AssemblyInfoHelpBase.MyDocuments, UserFileName);
+                    filePath = docPath;
                 }
 
                 var readAllText = FileHelpBase.ReadFile(filePath);

@@ -19,7 +19,7 @@ namespace Cyleto
                 byte[] data = Encoding.UTF8.GetBytes(plainText);
 
                 aes = Aes.Create();
-                Rfc2898DeriveBytes pdb = new Rfc2898DeriveBytes(EncryptionKey, new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 });
+                using Rfc2898DeriveBytes pdb = new Rfc2898DeriveBytes(EncryptionKey, new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 });
                 aes.Key = pdb.GetBytes(32);
                 aes.IV = pdb.GetBytes(16);
 
@@ -56,7 +56,7 @@ namespace Cyleto
                 byte[] encrypted = Convert.FromBase64String(encryptedText);
 
                 aes = Aes.Create();
-                Rfc2898DeriveBytes pdb = new Rfc2898DeriveBytes(EncryptionKey, new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 });
+                using Rfc2898DeriveBytes pdb = new Rfc2898DeriveBytes(EncryptionKey, new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 });
                 aes.Key = pdb.GetBytes(32);
                 aes.IV = pdb.GetBytes(16);
 

@@ -61,7 +61,7 @@ namespace Cyleto
         {
             try
             {
-                OpenFileDialog openFileDialog = new OpenFileDialog();
+                using OpenFileDialog openFileDialog = new OpenFileDialog();
                 openFileDialog.Title = title;
                 openFileDialog.Filter = filter;
                 openFileDialog.Multiselect = true;
@@ -114,6 +114,7 @@ namespace Cyleto
             {
                 DirectoryInfo directoryInfo = new DirectoryInfo(folderPath);
                 DirectorySecurity directorySecurity = directoryInfo.GetAccessControl();
+                bool canWrite = false;
                 WindowsPrincipal principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
                 foreach (FileSystemAccessRule rule in directorySecurity.GetAccessRules(true, true, typeof(NTAccount)))
                 {
@@ -121,11 +122,12 @@ namespace Cyleto
                     {
                         if ((rule.FileSystemRights & FileSystemRights.WriteData) == FileSystemRights.WriteData || (rule.FileSystemRights & FileSystemRights.Write) == FileSystemRights.Write)
                         {
-                            return true;
+                            if (rule.AccessControlType == AccessControlType.Deny) return false;
+                            canWrite = true;
                         }
                     }
                 }
-                return false;
+                return canWrite;
             }
             catch (UnauthorizedAccessException)
             {
@@ -319,7 +321,7 @@ namespace Cyleto
         {
             string formattedFolePath = FolePath;
             string folderPath = Path.GetDirectoryName(formattedFolePath);
-            string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(formattedFolePath);
+            string fileNameWithoutExtension = Path.GetFileName(formattedFolePath);
             int count = 1;
             while (DirectoryExists(formattedFolePath))
             {

@@ -92,7 +92,7 @@ namespace Cyleto
                     // 设置自定义标头
                     if (headers != null)
                     {
-                        request.Headers = headers;
+                        request.Headers.Add(headers);
                     }
 
                     // 将 POST 数据写入到请求流中
@@ -174,7 +174,7 @@ namespace Cyleto
                     { "code", code },
                     { "pdfkey", "lanronor" }
             };
-                HttpWebResponse response = CreatePostHttpResponse("http://www.api-service.example/lanronor_qq/PostIPhone.ashx", parameters, Encoding.UTF8);
+                using HttpWebResponse response = CreatePostHttpResponse("http://www.api-service.example/lanronor_qq/PostIPhone.ashx", parameters, Encoding.UTF8);
                 Stream stream = response.GetResponseStream();
                 return new StreamReader(stream).ReadToEnd();
             }
@@ -204,11 +204,11 @@ namespace Cyleto
                 {
                     if (i > 0)
                     {
-                        buffer.AppendFormat("&{0}={1}", key, parameters[key]);
+                        buffer.AppendFormat("&{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(parameters[key]));
                     }
                     else
                     {
-                        buffer.AppendFormat("{0}={1}", key, parameters[key]);
+                        buffer.AppendFormat("{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(parameters[key]));
                     }
                     i++;
                 }
@@ -296,7 +296,7 @@ namespace Cyleto
         {
             try
             {
-                var awera = CreatePostHttpResponse(url, null, Encoding.UTF8, "GET");
+                using var awera = CreatePostHttpResponse(url, null, Encoding.UTF8, "GET");
                 if (awera == null)
                     return "";
                 return new StreamReader(awera.GetResponseStream()).ReadToEnd();

@@ -143,7 +143,7 @@ namespace Cyleto
                     ConvertToAnsi(filePath, fileEncoding, ansiEncoding);
                 }
             }
-            IntPtr buffer = Marshal.AllocCoTaskMem(BufferSize);
+            IntPtr buffer = Marshal.AllocCoTaskMem(BufferSize * Marshal.SystemDefaultCharSize);
             try
             {
                 return GetPrivateProfileSection(section, buffer, BufferSize, filePath) > 0;

@@ -133,11 +133,11 @@ namespace Cyleto
         /// <summary>
         /// 写入一条调试信息日志
         /// </summary>
-        [Conditional("Debug")]
+        [Conditional("DEBUG")]
         public static void LogDebugLog(string logmsg, string debugName = "debug_log")
         {
             // Calls to this method are removed at compile time unless the calling build defines
-            // the symbol Debug.
+            // the symbol DEBUG.
             try
             {
                 string logEntry = $"{DateTime.Now} -- {logmsg}";

@@ -1,7 +1,7 @@
 /*
  * Persists the login method text as loginmethod.config, with the same pattern as the user and
  * device helpers: local application data first, documents folder as the fallback for IOException
- * writes and for reads when the primary file is absent. Errors on save are logged, and errors on
+ * writes and for reads when the primary file is absent or older than that copy. Errors on save are logged, and errors on
  * load become null.
  */
 using Cyleto.MvvM.Models;
@@ -57,11 +57,12 @@ namespace Cyleto
             try
             {
                 var filePath = Path.Combine(temps, UserFileName);
-                if (!File.Exists(filePath))
+                var docPath = Path.Combine(AssemblyInfoHelpBase.MyDocuments, UserFileName);
+                if (!File.Exists(filePath) || (File.Exists(docPath) && File.GetLastWriteTimeUtc(docPath) > File.GetLastWriteTimeUtc(filePath)))
                 {
-                    // The fallback path is used only when the primary file is missing. If neither
-                    // file exists, the read that follows decides the result.
-                    filePath = Path.Combine(AssemblyInfoHelpBase.MyDocuments, UserFileName);
+                    // The fallback path is used when the primary file is missing or older. If
+                    // neither file exists, the read that follows decides the result.
+                    filePath = docPath;
                 }
 
                 var readAllText = FileHelpBase.ReadFile(filePath);

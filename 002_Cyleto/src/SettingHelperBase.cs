@@ -1,7 +1,7 @@
 /*
  * Stores the settings text as Setting.config in the same local data folder as the other config
  * helpers. An IOException on write sends it to the documents folder, and reads fall back there
- * when the primary file is absent.
+ * when the primary file is absent or older than that copy.
  */
 using Cyleto.MvvM.Models;
 using System;
@@ -51,9 +51,10 @@ namespace Cyleto
             // There is no try block here, so an exception while building the path or reading the
             // file reaches the caller instead of becoming null.
             var filePath = Path.Combine(temps, UserFileName);
-            if (!File.Exists(filePath))
+            var docPath = Path.Combine(AssemblyInfoHelpBase.MyDocuments, UserFileName);
+            if (!File.Exists(filePath) || (File.Exists(docPath) && File.GetLastWriteTimeUtc(docPath) > File.GetLastWriteTimeUtc(filePath)))
             {
-                filePath = Path.Combine(AssemblyInfoHelpBase.MyDocuments, UserFileName);
+                filePath = docPath;
             }
 
             var readAllText = FileHelpBase.ReadFile(filePath);

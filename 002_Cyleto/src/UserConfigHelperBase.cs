@@ -1,8 +1,8 @@
 /*
  * Saves the user config text as user.config in the local application data folder and loads it
  * back. When a save fails with an IOException, the text goes to the documents folder instead.
- * GetUserData checks that fallback location when the primary file is absent, so text saved either
- * way is found again. Loads return null instead of throwing.
+ * GetUserData reads that fallback copy when the primary file is absent or older than it, so the
+ * text saved last is found again. Loads return null instead of throwing.
  */
 using Cyleto.MvvM.Models;
 using System;
@@ -57,11 +57,12 @@ namespace Cyleto
             try
             {
                 var filePath = Path.Combine(temps, UserFileName);
-                // Switches to the documents copy only when the primary file does not exist, not
-                // when it exists but is empty.
-                if (!File.Exists(filePath))
+                var docPath = Path.Combine(AssemblyInfoHelpBase.MyDocuments, UserFileName);
+                // Switches to the documents copy when the primary file does not exist or was written
+                // before it, not when the primary exists but is empty.
+                if (!File.Exists(filePath) || (File.Exists(docPath) && File.GetLastWriteTimeUtc(docPath) > File.GetLastWriteTimeUtc(filePath)))
                 {
-                    filePath = Path.Combine(AssemblyInfoHelpBase.MyDocuments, UserFileName);
+                    filePath = docPath;
                 }
 
                 var readAllText = FileHelpBase.ReadFile(filePath);
