@@ -265,7 +265,7 @@ namespace Cyleto
                     RedirectStandardError = true,
                 };
 
-                Process process = new Process
+                using Process process = new Process
                 {
                     StartInfo = startInfo,
                 };
@@ -388,8 +388,8 @@ namespace Cyleto
                 // command line is what allows absolute paths in the list.
                 string[] files = new string[]
                 {
-                $"file '{AssemblyInfoHelpBase.SloganDefaultPath}'" ,
-                 $"file '{secondAiffPath}'"
+                $"file '{AssemblyInfoHelpBase.SloganDefaultPath.Replace("'", "'\\''")}'" ,
+                 $"file '{secondAiffPath.Replace("'", "'\\''")}'"
                 };
                 System.IO.File.WriteAllLines(listFilePath, files);
 
@@ -725,7 +725,7 @@ namespace Cyleto
                     StandardErrorEncoding = Encoding.UTF8,
                 };
 
-                var process = new Process
+                using var process = new Process
                 {
                     StartInfo = startInfo,
                 };
@@ -1253,12 +1253,13 @@ namespace Cyleto
                 var other = "";
                 foreach (var item in files)
                 {
-                    // Each line is reduced to a bare path by removing the word "file", all single
-                    // quotes and surrounding spaces. For example, "file 'D:\t\a.aiff'" becomes
-                    // "D:\t\a.aiff".
-                    string fileStr = item.Replace("file", "");
-                    fileStr = fileStr.Replace("'", "");
-                    fileStr = fileStr.Trim();
+                    // Each line is reduced to a bare path by removing the leading "file" directive,
+                    // the surrounding single quotes and spaces, and turning each escaped quote '\''
+                    // back into '. For example, "file 'D:\t\a.aiff'" becomes "D:\t\a.aiff".
+                    string fileStr = item.Trim();
+                    if (fileStr.StartsWith("file")) fileStr = fileStr.Substring(4).Trim();
+                    if (fileStr.Length >= 2 && fileStr.StartsWith("'") && fileStr.EndsWith("'")) fileStr = fileStr.Substring(1, fileStr.Length - 2);
+                    fileStr = fileStr.Replace("'\\''", "'");
                     // index starts at 1 and advances once per line, so the temporary files are
                     // converted_1.aiff, converted_2.aiff and so on, beside the list file.
                     var tempPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(aiffPath), $"converted_{index}.aiff");
@@ -1305,9 +1306,9 @@ namespace Cyleto
                     }
                 }
                 // The list is recreated without a byte-order mark, so its first line starts
-                // directly with the file directive. Single quotes in paths are prefixed with a
-                // backslash.
-                System.IO.File.WriteAllLines(aiffPath, tempFilePathList.Select(f => $"file '{f.Replace("'", "\\'")}'"), new UTF8Encoding(false));
+                // directly with the file directive. Each single quote in a path is written as
+                // '\'' (close the quote, escaped quote, reopen the quote).
+                System.IO.File.WriteAllLines(aiffPath, tempFilePathList.Select(f => $"file '{f.Replace("'", "'\\''")}'"), new UTF8Encoding(false));
                 return exitCode;
             }
             return exitCode;
@@ -1735,7 +1736,7 @@ namespace Cyleto
                     UseShellExecute = false,
                     CreateNoWindow = true,
                 };
-                Process process = new Process
+                using Process process = new Process
                 {
                     StartInfo = startInfo,
                 };

@@ -407,69 +407,77 @@ namespace Cyleto.MvvM.View
                         }
                     }
                     string tempFFmepgOutPath11 = null;
-                    // The destination comes from the save entry stored on the row when it was
-                    // added, not from the current ComboBox selection. Id 0 writes next to the
-                    // source file; any other Id uses the entry's Contents passed through
-                    // PingOutPath.
-                    if (item.OutputFormatItem.CmbSaveSelectItem.Id == 0)
+                    try
                     {
-                        tempFFmepgOutPath11 = Path.GetDirectoryName(item.FilePath);
-                    }
-                    else
-                    {
-                        tempFFmepgOutPath11 = item.OutputFormatItem.CmbSaveSelectItem.Contents;
-
-
-                        tempFFmepgOutPath11 = FfmpegHelpBase.PingOutPath(tempFFmepgOutPath11);
-                    }
-
-                    // If the chosen folder fails any of the three checks,
-                    // AssemblyInfoHelpBase.OutDefaultPath is used instead. Either way a subfolder
-                    // named 歌词转换 followed by a yyyy_MM_dd_HH_mm_ss stamp is created under it.
-                    // DateTime.Now is read per item, so items finishing in different seconds go to
-                    // different subfolders.
-                    if (!FileHelpBase.IsValidPath(tempFFmepgOutPath11)
-                        || !FileHelpBase.CheckFolderAccess(tempFFmepgOutPath11)
-                        || !FileHelpBase.CheckDriveExists(tempFFmepgOutPath11))
-                    {
-                        tempFFmepgOutPath11 = AssemblyInfoHelpBase.OutDefaultPath;
-
-                        tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, $"歌词转换{DateTime.Now:yyyy_MM_dd_HH_mm_ss}");
-
-                        if (!Directory.Exists(tempFFmepgOutPath11))
+                        // The destination comes from the save entry stored on the row when it was
+                        // added, not from the current ComboBox selection. Id 0 writes next to the
+                        // source file; any other Id uses the entry's Contents passed through
+                        // PingOutPath.
+                        if (item.OutputFormatItem.CmbSaveSelectItem.Id == 0)
                         {
-                            Directory.CreateDirectory(tempFFmepgOutPath11);
+                            tempFFmepgOutPath11 = Path.GetDirectoryName(item.FilePath);
+                        }
+                        else
+                        {
+                            tempFFmepgOutPath11 = item.OutputFormatItem.CmbSaveSelectItem.Contents;
+
+
+                            tempFFmepgOutPath11 = FfmpegHelpBase.PingOutPath(tempFFmepgOutPath11);
+                        }
+
+                        // If the chosen folder fails any of the three checks,
+                        // AssemblyInfoHelpBase.OutDefaultPath is used instead. Either way a subfolder
+                        // named 歌词转换 followed by a yyyy_MM_dd_HH_mm_ss stamp is created under it.
+                        // DateTime.Now is read per item, so items finishing in different seconds go to
+                        // different subfolders.
+                        if (!FileHelpBase.IsValidPath(tempFFmepgOutPath11)
+                            || !FileHelpBase.CheckFolderAccess(tempFFmepgOutPath11)
+                            || !FileHelpBase.CheckDriveExists(tempFFmepgOutPath11))
+                        {
+                            tempFFmepgOutPath11 = AssemblyInfoHelpBase.OutDefaultPath;
+
+                            tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, $"歌词转换{DateTime.Now:yyyy_MM_dd_HH_mm_ss}");
+
+                            if (!Directory.Exists(tempFFmepgOutPath11))
+                            {
+                                Directory.CreateDirectory(tempFFmepgOutPath11);
+                            }
+                        }
+                        else
+                        {
+                            tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, $"歌词转换{DateTime.Now:yyyy_MM_dd_HH_mm_ss}");
+
+                            if (!Directory.Exists(tempFFmepgOutPath11))
+                            {
+                                Directory.CreateDirectory(tempFFmepgOutPath11);
+                            }
+                        }
+
+
+                        // The file keeps the source base name and takes the lower-cased Note of the
+                        // row's stored format as its extension. Example: source D:\in\song.src with a
+                        // Note of "Lrc" gives song.lrc inside the stamped folder. ReFileName then
+                        // receives that full path before anything is written.
+                        tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, Path.GetFileNameWithoutExtension(item.FilePath) + "." + item.OutputFormatItem.CbxDCGSItem.Note.ToLower());
+                        tempFFmepgOutPath11 = FileHelpBase.ReFileName(tempFFmepgOutPath11);
+
+
+                        // temp1 can be null here only after the "Header checksum illegal" case,
+                        // because every other failed or null load has already moved on. In that case
+                        // the source file is copied as is.
+                        if (temp1 != null)
+                        {
+                            temp1.SaveToFileLRC(tempFFmepgOutPath11);
+                        }
+                        else
+                        {
+                            File.Copy(item.FilePath, tempFFmepgOutPath11);
                         }
                     }
-                    else
+                    catch (Exception)
                     {
-                        tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, $"歌词转换{DateTime.Now:yyyy_MM_dd_HH_mm_ss}");
-
-                        if (!Directory.Exists(tempFFmepgOutPath11))
-                        {
-                            Directory.CreateDirectory(tempFFmepgOutPath11);
-                        }
-                    }
-
-
-                    // The file keeps the source base name and takes the lower-cased Note of the
-                    // row's stored format as its extension. Example: source D:\in\song.src with a
-                    // Note of "Lrc" gives song.lrc inside the stamped folder. ReFileName then
-                    // receives that full path before anything is written.
-                    tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, Path.GetFileNameWithoutExtension(item.FilePath) + "." + item.OutputFormatItem.CbxDCGSItem.Note.ToLower());
-                    tempFFmepgOutPath11 = FileHelpBase.ReFileName(tempFFmepgOutPath11);
-
-
-                    // temp1 can be null here only after the "Header checksum illegal" case,
-                    // because every other failed or null load has already moved on. In that case
-                    // the source file is copied as is.
-                    if (temp1 != null)
-                    {
-                        temp1.SaveToFileLRC(tempFFmepgOutPath11);
-                    }
-                    else
-                    {
-                        File.Copy(item.FilePath, tempFFmepgOutPath11);
+                        FfmpegHelpBase_OnErrorChanged(item);
+                        continue;
                     }
 
                     // Progress is set to 100 before the outcome is known. Success depends only on
@@ -675,7 +683,10 @@ namespace Cyleto.MvvM.View
                             // The shared counter is increased rather than set, so a single
                             // conversion started while others run keeps the batch button disabled
                             // until every running task has reported.
-                            FfmpegHelpBase.activeTasks++;
+                            lock (FfmpegHelpBase.lockObj)
+                            {
+                                FfmpegHelpBase.activeTasks++;
+                            }
 
                             tempHashCodeItem.LyricsConversionStateEnum = LyricsConversionStateType.开始转换;
 
@@ -735,57 +746,65 @@ namespace Cyleto.MvvM.View
                                 }
                             }
                             string tempFFmepgOutPath11 = null;
-                            if (tempHashCodeItem.OutputFormatItem.CmbSaveSelectItem.Id == 0)
+                            try
                             {
-                                tempFFmepgOutPath11 = Path.GetDirectoryName(tempHashCodeItem.FilePath);
-                            }
-                            else
-                            {
-                                tempFFmepgOutPath11 = tempHashCodeItem.OutputFormatItem.CmbSaveSelectItem.Contents;
-
-
-                                tempFFmepgOutPath11 = FfmpegHelpBase.PingOutPath(tempFFmepgOutPath11);
-                            }
-
-                            if (!FileHelpBase.IsValidPath(tempFFmepgOutPath11)
-                                || !FileHelpBase.CheckFolderAccess(tempFFmepgOutPath11)
-                                || !FileHelpBase.CheckDriveExists(tempFFmepgOutPath11))
-                            {
-                                tempFFmepgOutPath11 = AssemblyInfoHelpBase.OutDefaultPath;
-
-                                // Unlike the batch, the subfolder here is a plain 歌词转换 with no
-                                // time stamp, so repeated single conversions share one folder.
-                                // ReFileName still receives the full output path before it is
-                                // written.
-                                tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, "歌词转换");
-
-                                if (!Directory.Exists(tempFFmepgOutPath11))
+                                if (tempHashCodeItem.OutputFormatItem.CmbSaveSelectItem.Id == 0)
                                 {
-                                    Directory.CreateDirectory(tempFFmepgOutPath11);
+                                    tempFFmepgOutPath11 = Path.GetDirectoryName(tempHashCodeItem.FilePath);
+                                }
+                                else
+                                {
+                                    tempFFmepgOutPath11 = tempHashCodeItem.OutputFormatItem.CmbSaveSelectItem.Contents;
+
+
+                                    tempFFmepgOutPath11 = FfmpegHelpBase.PingOutPath(tempFFmepgOutPath11);
+                                }
+
+                                if (!FileHelpBase.IsValidPath(tempFFmepgOutPath11)
+                                    || !FileHelpBase.CheckFolderAccess(tempFFmepgOutPath11)
+                                    || !FileHelpBase.CheckDriveExists(tempFFmepgOutPath11))
+                                {
+                                    tempFFmepgOutPath11 = AssemblyInfoHelpBase.OutDefaultPath;
+
+                                    // Unlike the batch, the subfolder here is a plain 歌词转换 with no
+                                    // time stamp, so repeated single conversions share one folder.
+                                    // ReFileName still receives the full output path before it is
+                                    // written.
+                                    tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, "歌词转换");
+
+                                    if (!Directory.Exists(tempFFmepgOutPath11))
+                                    {
+                                        Directory.CreateDirectory(tempFFmepgOutPath11);
+                                    }
+                                }
+                                else
+                                {
+                                    tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, "歌词转换");
+
+                                    if (!Directory.Exists(tempFFmepgOutPath11))
+                                    {
+                                        Directory.CreateDirectory(tempFFmepgOutPath11);
+                                    }
+                                }
+
+
+                                tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, Path.GetFileNameWithoutExtension(tempHashCodeItem.FilePath) + "." + tempHashCodeItem.OutputFormatItem.CbxDCGSItem.Note.ToLower());
+                                tempFFmepgOutPath11 = FileHelpBase.ReFileName(tempFFmepgOutPath11);
+
+
+                                if (temp1 != null)
+                                {
+                                    temp1.SaveToFileLRC(tempFFmepgOutPath11);
+                                }
+                                else
+                                {
+                                    File.Copy(tempHashCodeItem.FilePath, tempFFmepgOutPath11);
                                 }
                             }
-                            else
+                            catch (Exception)
                             {
-                                tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, "歌词转换");
-
-                                if (!Directory.Exists(tempFFmepgOutPath11))
-                                {
-                                    Directory.CreateDirectory(tempFFmepgOutPath11);
-                                }
-                            }
-
-
-                            tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, Path.GetFileNameWithoutExtension(tempHashCodeItem.FilePath) + "." + tempHashCodeItem.OutputFormatItem.CbxDCGSItem.Note.ToLower());
-                            tempFFmepgOutPath11 = FileHelpBase.ReFileName(tempFFmepgOutPath11);
-
-
-                            if (temp1 != null)
-                            {
-                                temp1.SaveToFileLRC(tempFFmepgOutPath11);
-                            }
-                            else
-                            {
-                                File.Copy(tempHashCodeItem.FilePath, tempFFmepgOutPath11);
+                                FfmpegHelpBase_OnErrorChanged(tempHashCodeItem);
+                                return;
                             }
                             tempHashCodeItem.Progress = 100d;
                             if (File.Exists(tempFFmepgOutPath11))
@@ -1613,7 +1632,10 @@ namespace Cyleto.MvvM.View
             // When the shared counter reaches zero or below, IsConverted is reset and the batch
             // button is re-enabled through its Dispatcher, since this runs off the UI thread.
             // IsChecked is not changed here.
-            FfmpegHelpBase.activeTasks--;
+            lock (FfmpegHelpBase.lockObj)
+            {
+                FfmpegHelpBase.activeTasks--;
+            }
             if (FfmpegHelpBase.activeTasks <= 0)
             {
                 this.IsConverted = false;
@@ -1646,7 +1668,10 @@ namespace Cyleto.MvvM.View
             {
                 obj.FileItemVis = Visibility.Visible;
             }
-            FfmpegHelpBase.activeTasks--;
+            lock (FfmpegHelpBase.lockObj)
+            {
+                FfmpegHelpBase.activeTasks--;
+            }
             // IsChecked = false unticks the row's 转换 box through its binding and raises
             // CbxConversion_Unchecked.
             obj.IsChecked = false;
@@ -1713,7 +1738,10 @@ namespace Cyleto.MvvM.View
             }));
             // The same counter rule as in the cancel handler re-enables the batch button when the
             // last running task ends.
-            FfmpegHelpBase.activeTasks--;
+            lock (FfmpegHelpBase.lockObj)
+            {
+                FfmpegHelpBase.activeTasks--;
+            }
 
 
             if (FfmpegHelpBase.activeTasks <= 0)

@@ -930,7 +930,7 @@ namespace Cyleto.MvvM.View
                         FfmpegHelpBase_On2ErrorChanged(itemVM);
                         return;
                     }
-                    listLines.Add($"file '{aiffFilePath}'");
+                    listLines.Add($"file '{aiffFilePath.Replace("'", "'\\''")}'");
                     double value = (i + 1) * 40.0 / rows.Count;
                     Dispatcher.Invoke(new Action(() => { SetProgressValue(value); }));
                 }
