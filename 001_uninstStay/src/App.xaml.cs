@@ -192,7 +192,8 @@ namespace uninstStay
             }
 
             Random random = new Random();
-            int minValue = Math.Max(((int)Math.Pow(10, digits - 1)), 200);
+            // 不足三位时达不到下限 200，只取该位数的最小值
+            int minValue = digits >= 3 ? Math.Max(((int)Math.Pow(10, digits - 1)), 200) : (int)Math.Pow(10, digits - 1);
             int maxValue = (int)Math.Pow(10, digits) - 1;
 
             return random.Next(minValue, maxValue + 1);
@@ -209,9 +210,9 @@ namespace uninstStay
             try
             {
                 // 检查是否为 URL
-                if (!System.IO.File.Exists(exePath) && !Path.HasExtension(exePath))
+                if (!System.IO.File.Exists(exePath) && (!Path.HasExtension(exePath) || Uri.TryCreate(exePath, UriKind.Absolute, out Uri uri) && !uri.IsFile))
                 {
-                    Process.Start(exePath, args);
+                    Process.Start(new ProcessStartInfo(exePath, args) { UseShellExecute = true });
 
                     return true;
                 }

@@ -189,9 +189,9 @@ namespace Cyleto.MvvM.View._3AudioMergeView
 
         private void GridExclamationMark_MouseLeave(object sender, MouseEventArgs e)
         {
-            // After a 300 ms wait on a pool thread, the popup is closed only if
-            // _isHoveringOverPopup is false at that moment; this handler does not clear the flag
-            // itself.
+            // Leaving the icon clears the flag; after a 300 ms wait on a pool thread, the popup is
+            // closed only if the pointer has not entered the icon or the popup again by then.
+            _isHoveringOverPopup = false;
             Task.Factory.StartNew(() => System.Threading.Thread.Sleep(300)).ContinueWith((_ =>
             {
                 // The continuation runs off the UI thread, so IsOpen is set through the
