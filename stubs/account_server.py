@@ -18,7 +18,7 @@ from urllib.parse import parse_qs, urlsplit
 
 
 def login_state(code):
-    """LoginStateModel 的形状（002_Cyleto/src/MvvM/Models/LoginStateModel.cs）：
+    """LoginStateModel 的形状（Cyleto/MvvM/Models/LoginStateModel.cs）：
     code(dynamic)、isreg(int)、expiretime(dynamic)、result(long)。
     expiretime 为 null：MainWindow.SetLoginUIViewItem 只在它能解析成日期时才去查 GetExpireDate。"""
     return {"code": code, "isreg": 0, "expiretime": None, "result": 200}
