@@ -188,7 +188,7 @@ namespace Cyleto
                 {
                     _cancellationTokenSource?.Cancel();
 
-                    AssemblyInfoHelpBase.DeleteFolePath();
+                    AssemblyInfoHelpBase.DeleteFolderPath();
 
                     FfmpegTaskManager1.Shutdown();
 

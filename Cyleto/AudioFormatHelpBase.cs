@@ -20,15 +20,15 @@ namespace Cyleto
         /// <summary>
         /// 可以添加的视频文件
         /// </summary>
-        public static string Filteitem = "*.mp4;*.avi;*.mkv;*.mov;*.wmv;*.flv;*.rmvb;*.rm;*.3gp;*.mpg;*.mpeg;*.m4v;*.webm;*.ts;*.vob";
+        public static string FilterItem = "*.mp4;*.avi;*.mkv;*.mov;*.wmv;*.flv;*.rmvb;*.rm;*.3gp;*.mpg;*.mpeg;*.m4v;*.webm;*.ts;*.vob";
         /// <summary>
         /// 可以添加的歌词文件
         /// </summary>
-        public static string LyricsFilteitem = "*.krc";
+        public static string LyricsFilterItem = "*.krc";
         /// <summary>
         /// 压缩时可以保持原后缀的格式
         /// </summary>
-        public static string OutAudoMergeFileFilter = "*.mp3;*.wav;*.flac;*.aac;*.m4a;*.ogg;*.aiff;*.au;*.ac3;*.mp2;*.m4r;*.amr";
+        public static string OutAudioMergeFileFilter = "*.mp3;*.wav;*.flac;*.aac;*.m4a;*.ogg;*.aiff;*.au;*.ac3;*.mp2;*.m4r;*.amr";
 
         /// <summary>
         /// 歌词输出格式

@@ -903,12 +903,12 @@ namespace Cyleto
                     }
                 }
                 // A format Contents of "-1" means "keep the source format". If the source
-                // extension is not in OutAudoMergeFileFilter, the output becomes .mp3; otherwise
+                // extension is not in OutAudioMergeFileFilter, the output becomes .mp3; otherwise
                 // the Note's extension is used. For example, "talk.xyz" not in the filter becomes
                 // the fixed prefix plus "talk.mp3".
                 if (itemVM.OutputFormatItem.CbxDCGSItem.Contents == "-1")
                 {
-                    if (!AudioFormatHelpBase.IsValidAudioFiles(System.IO.Path.GetExtension(itemVM.FilePath), AudioFormatHelpBase.OutAudoMergeFileFilter))
+                    if (!AudioFormatHelpBase.IsValidAudioFiles(System.IO.Path.GetExtension(itemVM.FilePath), AudioFormatHelpBase.OutAudioMergeFileFilter))
                     {
                         outfilePath = System.IO.Path.Combine(outfilePath, "压缩_" + System.IO.Path.GetFileNameWithoutExtension(itemVM.FilePath) + ".mp3");
                     }
@@ -1242,7 +1242,7 @@ namespace Cyleto
         /// parameters across entries, which this normalisation provides. The last exit code is
         /// returned, so 0 means every entry converted.
         /// </summary>
-        public static int ExtractAndConverAIFFConcat(string aiffPath)
+        public static int ExtractAndConvertAIFFConcat(string aiffPath)
         {
             int exitCode = -1;
             int index = 1;

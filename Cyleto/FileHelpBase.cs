@@ -315,19 +315,19 @@ namespace Cyleto
         /// 2.如果abc (1)存在就会重命名为abc (2)
         /// 重复上面操作直至不存在为止
         /// </summary>
-        /// <param name="FolePath"></param>
+        /// <param name="directoryPath"></param>
         /// <returns>重新命名后的路径</returns>
-        public static string ReFoleName(string FolePath)
+        public static string ReFolderName(string directoryPath)
         {
-            string formattedFolePath = FolePath;
-            string folderPath = Path.GetDirectoryName(formattedFolePath);
-            string fileNameWithoutExtension = Path.GetFileName(formattedFolePath);
+            string formattedDirectoryPath = directoryPath;
+            string folderPath = Path.GetDirectoryName(formattedDirectoryPath);
+            string fileNameWithoutExtension = Path.GetFileName(formattedDirectoryPath);
             int count = 1;
-            while (DirectoryExists(formattedFolePath))
+            while (DirectoryExists(formattedDirectoryPath))
             {
-                formattedFolePath = Path.Combine(folderPath, string.Format("{0} ({1})", fileNameWithoutExtension, count++));
+                formattedDirectoryPath = Path.Combine(folderPath, string.Format("{0} ({1})", fileNameWithoutExtension, count++));
             }
-            return formattedFolePath;
+            return formattedDirectoryPath;
         }
 
         /// <summary>

@@ -183,9 +183,9 @@ namespace Cyleto
                                     }
                                     break;
                                 case ModuleStateType.VideoToAudio://视频转音频
-                                    // The video page matches against Filteitem, not against the
+                                    // The video page matches against FilterItem, not against the
                                     // audio list used by the four cases above.
-                                    extensions = AudioFormatHelpBase.Filteitem.Split(';');
+                                    extensions = AudioFormatHelpBase.FilterItem.Split(';');
                                     if (dropFilePaths.All(file => extensions.Contains("*" + System.IO.Path.GetExtension(file).ToLower())))
                                     {
                                         viewUC5.AddFile(dropFilePaths);
@@ -704,12 +704,12 @@ namespace Cyleto
 					//设置弹窗内容
 					if (AssemblyInfoHelpBase.UserConfig == null || AssemblyInfoHelpBase.UserConfig?.isreg == 0)
 					{
-						tbxPopupTitme.Text = "开通会员尊享特权";
+						tbxPopupTitle.Text = "开通会员尊享特权";
 						btnPopupOpenVIP.Content = "开通会员";
 					}
 					else if (AssemblyInfoHelpBase.UserConfig?.isreg == 1)
 					{
-						tbxPopupTitme.Text = "会员尊享特权";
+						tbxPopupTitle.Text = "会员尊享特权";
 						btnPopupOpenVIP.Content = "续费";
 					}
 					//打开、关闭弹出框

@@ -471,7 +471,7 @@ namespace uninstStay
         /// <summary>
         /// 删除临时文件夹
         /// </summary>
-        public static void DeleteFolePath()
+        public static void DeleteFolderPath()
         {
             foreach (string path in new[] { AiffFilePath, Segmentation_Path, Silk_Path })
             {

@@ -1,5 +1,5 @@
 /*
- * 列表为空时盖在列表上的提示层，点击“添加文件”通过 OnClickAddFoleChanged 通知页面。
+ * 列表为空时盖在列表上的提示层，点击“添加文件”通过 OnClickAddFileChanged 通知页面。
  */
 using System;
 using System.Windows;
@@ -12,7 +12,7 @@ namespace Cyleto.UserContro
     /// </summary>
     public partial class EmptyStateUC : UserControl
     {
-        public event Action OnClickAddFoleChanged;
+        public event Action OnClickAddFileChanged;
 
         public EmptyStateUC()
         {
@@ -21,7 +21,7 @@ namespace Cyleto.UserContro
 
         private void BtnAddFile_Click(object sender, RoutedEventArgs e)
         {
-            OnClickAddFoleChanged?.Invoke();
+            OnClickAddFileChanged?.Invoke();
         }
     }
 }

@@ -157,12 +157,12 @@ namespace Cyleto.MvvM.View
             {
                 if (comboboxitem.Id == 0)
                 {
-                    this.BtnOpenFole.Visibility = Visibility.Collapsed;
+                    this.BtnOpenFolder.Visibility = Visibility.Collapsed;
                 }
                 else if (comboboxitem.Id == 1)
                 {
-                    this.BtnOpenFole.Visibility = Visibility.Visible;
-                    // BtnOpenFole is shown before the folder dialog opens. Each early return below
+                    this.BtnOpenFolder.Visibility = Visibility.Visible;
+                    // BtnOpenFolder is shown before the folder dialog opens. Each early return below
                     // moves the selection back to index 0, which raises this handler again and,
                     // for an entry with Id 0, hides the button.
                     string folderpath = FileHelpBase.OpenFolder("选择歌词转换存放的文件夹");
@@ -219,7 +219,7 @@ namespace Cyleto.MvvM.View
                     // Id -1 marks a user-picked folder. SelectFileShow checks entries with this Id
                     // before converting, and this handler ignores it when it is selected again.
                     // Note and Contents both hold the folder path; conversion and
-                    // BtnOpenFole_Click read Contents.
+                    // BtnOpenFolder_Click read Contents.
                     item.Id = -1;
                     item.Note = folderpath;
                     item.Contents = folderpath;
@@ -510,10 +510,10 @@ namespace Cyleto.MvvM.View
         /// <param name="e"></param>
         private void BtnAddFile_Click(object sender, RoutedEventArgs e)
         {
-            // The dialog filter offers the lyric patterns from AudioFormatHelpBase.LyricsFilteitem
+            // The dialog filter offers the lyric patterns from AudioFormatHelpBase.LyricsFilterItem
             // plus an all-files option. AddFile puts any picked file for which SetDecryptionArray
             // returns a blank name into the error list.
-            string filefilter = $@"歌词文件|{AudioFormatHelpBase.LyricsFilteitem}|所有文件|*.*";
+            string filefilter = $@"歌词文件|{AudioFormatHelpBase.LyricsFilterItem}|所有文件|*.*";
 
             string[] fileArray = FileHelpBase.OpenFile("选择歌词文件", filefilter);
 
@@ -531,7 +531,7 @@ namespace Cyleto.MvvM.View
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void BtnAddFole_Click(object sender, RoutedEventArgs e)
+        private void BtnAddFolder_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -1262,7 +1262,7 @@ namespace Cyleto.MvvM.View
             // The filter string is split on ';' into one pattern per entry and passed with the
             // folder to FileHelpBase.GetFiles. An empty result shows the same warning as an empty
             // folder.
-            List<string> tempFileFilterStr = $@"{AudioFormatHelpBase.LyricsFilteitem}".Split(';').ToList();
+            List<string> tempFileFilterStr = $@"{AudioFormatHelpBase.LyricsFilterItem}".Split(';').ToList();
 
             tempFileFilterStr.ToList().ForEach(f =>
             {
@@ -1470,7 +1470,7 @@ namespace Cyleto.MvvM.View
                 #region 判断文件是不是音频文件
                 // Copy is offered only for data that IsValidAudioFile accepts against the lyric
                 // patterns. Exceptions are swallowed.
-                if (AudioFormatHelpBase.IsValidAudioFile(e, AudioFormatHelpBase.LyricsFilteitem))
+                if (AudioFormatHelpBase.IsValidAudioFile(e, AudioFormatHelpBase.LyricsFilterItem))
                 {
                     e.Effects = DragDropEffects.Copy;
                 }
@@ -1497,7 +1497,7 @@ namespace Cyleto.MvvM.View
                 #region 判断文件是不是音频文件
                 // Repeats the DragEnter test on every move, so the cursor follows the same rule
                 // while the drag stays over the control.
-                if (AudioFormatHelpBase.IsValidAudioFile(e, AudioFormatHelpBase.LyricsFilteitem))
+                if (AudioFormatHelpBase.IsValidAudioFile(e, AudioFormatHelpBase.LyricsFilterItem))
                 {
                     e.Effects = DragDropEffects.Copy;
                 }
@@ -1522,7 +1522,7 @@ namespace Cyleto.MvvM.View
             try
             {
                 #region 判断文件是不是音频文件
-                if (AudioFormatHelpBase.IsValidAudioFile(e, AudioFormatHelpBase.LyricsFilteitem))
+                if (AudioFormatHelpBase.IsValidAudioFile(e, AudioFormatHelpBase.LyricsFilterItem))
                 {
                     // Accepted drops go to AddFile with all dropped paths, and e.Handled is set
                     // only when there is at least one path.
@@ -1587,7 +1587,7 @@ namespace Cyleto.MvvM.View
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void BtnOpenFole_Click(object sender, RoutedEventArgs e)
+        private void BtnOpenFolder_Click(object sender, RoutedEventArgs e)
         {
             // Opens the Contents of the selected save entry, which for a user-picked folder is its
             // path.
@@ -1602,7 +1602,7 @@ namespace Cyleto.MvvM.View
         /// <summary>
         /// 点击添加文件按钮
         /// </summary>
-        private void EmptyStateuc_OnClickAddFoleChanged()
+        private void EmptyStateuc_OnClickAddFileChanged()
         {
             // Forwards to the add-file handler. The null sender and arguments are fine, because
             // that handler does not read them.

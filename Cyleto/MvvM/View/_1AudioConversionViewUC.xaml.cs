@@ -31,7 +31,7 @@ namespace Cyleto.MvvM.View
         /// </summary>
         public bool IsConverted { get; private set; }
         /// <summary>
-        /// 可以添加的文件通配符列表（以 ; 分隔）：音频转换为 AudioConversionFile，视频转音频为 Filteitem
+        /// 可以添加的文件通配符列表（以 ; 分隔）：音频转换为 AudioConversionFile，视频转音频为 FilterItem
         /// </summary>
         public string FileFilter { get; set; } = AudioFormatHelpBase.AudioConversionFile;
         /// <summary>
@@ -512,7 +512,7 @@ namespace Cyleto.MvvM.View
         #endregion
 
         #region 添加与移除
-        private void EmptyStateuc_OnClickAddFoleChanged()
+        private void EmptyStateuc_OnClickAddFileChanged()
         {
             BtnAddFile_Click(null, null);
         }
@@ -527,7 +527,7 @@ namespace Cyleto.MvvM.View
             }
         }
 
-        private void BtnAddFole_Click(object sender, RoutedEventArgs e)
+        private void BtnAddFolder_Click(object sender, RoutedEventArgs e)
         {
             var tempFolderPath = FileHelpBase.OpenFolder("选择文件夹");
             if (string.IsNullOrWhiteSpace(tempFolderPath)) { return; }
@@ -947,7 +947,7 @@ namespace Cyleto.MvvM.View
         {
             var resItem = CmbSaveSelect.SelectedItem as GlobalComboBox;
             if (resItem == null) return;
-            BtnOpenFole.Visibility = resItem.Id == 0 ? Visibility.Collapsed : Visibility.Visible;
+            BtnOpenFolder.Visibility = resItem.Id == 0 ? Visibility.Collapsed : Visibility.Visible;
             if (resItem.Id != 1) return;
             var selectPath = FileHelpBase.OpenFolder("选择" + FileKind + "转换存放的文件夹");
             if (string.IsNullOrWhiteSpace(selectPath))
@@ -992,7 +992,7 @@ namespace Cyleto.MvvM.View
         /// <summary>
         /// 打开所选的保存文件夹
         /// </summary>
-        private void BtnOpenFole_Click(object sender, RoutedEventArgs e)
+        private void BtnOpenFolder_Click(object sender, RoutedEventArgs e)
         {
             var resItem = CmbSaveSelect.SelectedItem as GlobalComboBox;
             if (resItem != null)

@@ -1,7 +1,7 @@
 /*
  * 音频合并页：文件通过选择、文件夹或拖入添加，探测后成为 VM.Obc 中的行（按 SerialNumber 排序，可上移下移）。
  * 开始合并时，按列表顺序把每行转成指定音量的临时 .aiff（ExtractAndConvertAudioAiff），
- * 写成 concat 列表，由 ExtractAndConverAIFFConcat 统一采样格式，ExtractAndConvertAIFF 拼成一个 .aiff，
+ * 写成 concat 列表，由 ExtractAndConvertAIFFConcat 统一采样格式，ExtractAndConvertAIFF 拼成一个 .aiff，
  * 非会员再由 MergeAiffFiles 在前面加上片头，最后 ExtractAndCombinedAudio 按页面的输出设置编码成
  * “合并_<时间>.<格式>”。进度、成功、失败和取消通过 FfmpegHelpBase 的 On2* 事件回到本页。
  */
@@ -442,7 +442,7 @@ namespace Cyleto.MvvM.View
         #endregion
 
         #region 添加文件
-        private void EmptyStateuc_OnClickAddFoleChanged()
+        private void EmptyStateuc_OnClickAddFileChanged()
         {
             BtnAddFile_Click(null, null);
         }
@@ -457,7 +457,7 @@ namespace Cyleto.MvvM.View
             }
         }
 
-        private void BtnAddFole_Click(object sender, RoutedEventArgs e)
+        private void BtnAddFolder_Click(object sender, RoutedEventArgs e)
         {
             var tempFolderPath = FileHelpBase.OpenFolder("选择文件夹");
             if (string.IsNullOrWhiteSpace(tempFolderPath)) { return; }
@@ -900,11 +900,11 @@ namespace Cyleto.MvvM.View
         }
 
         /// <summary>
-        /// 后台合并：临时文件放在 AiffFilePath\Combined\<HashCode>（ExtractAndConverAIFFConcat 会删除该文件夹中
+        /// 后台合并：临时文件放在 AiffFilePath\Combined\<HashCode>（ExtractAndConvertAIFFConcat 会删除该文件夹中
         /// converted_ 以外的文件，所以单独一个文件夹），文件按序号命名，concat 列表不含引号等特殊字符。
         /// 1. 每行 ExtractAndConvertAudioAiff 转成指定音量的 n.aiff（0-40%）
         /// 2. 写 concat 列表 “file '路径'”
-        /// 3. ExtractAndConverAIFFConcat 统一为 44100Hz/双声道/16位（45%）
+        /// 3. ExtractAndConvertAIFFConcat 统一为 44100Hz/双声道/16位（45%）
         /// 4. ExtractAndConvertAIFF 拼成 joined.aiff；非会员由 MergeAiffFiles 在前面加上片头（50%）
         /// 5. ExtractAndCombinedAudio 编码为最终格式（50-100%，结果由 On2* 事件处理）
         /// </summary>
@@ -941,7 +941,7 @@ namespace Cyleto.MvvM.View
                     FfmpegHelpBase_On2CancelTheTaskChanged(itemVM);
                     return;
                 }
-                if (FfmpegHelpBase.ExtractAndConverAIFFConcat(listFilePath) != 0)
+                if (FfmpegHelpBase.ExtractAndConvertAIFFConcat(listFilePath) != 0)
                 {
                     FfmpegHelpBase_On2ErrorChanged(itemVM);
                     return;
@@ -1013,11 +1013,11 @@ namespace Cyleto.MvvM.View
             {
                 if (resItem.Id == 0)
                 {
-                    BtnOpenFole.Visibility = Visibility.Collapsed;
+                    BtnOpenFolder.Visibility = Visibility.Collapsed;
                 }
                 else if (resItem.Id == 1)
                 {
-                    BtnOpenFole.Visibility = Visibility.Visible;
+                    BtnOpenFolder.Visibility = Visibility.Visible;
                     var selectPath = FileHelpBase.OpenFolder("选择音频转换存放的文件夹");
                     if (string.IsNullOrWhiteSpace(selectPath))
                     {
@@ -1067,7 +1067,7 @@ namespace Cyleto.MvvM.View
         /// <summary>
         /// 打开文件夹
         /// </summary>
-        private void BtnOpenFole_Click(object sender, RoutedEventArgs e)
+        private void BtnOpenFolder_Click(object sender, RoutedEventArgs e)
         {
             var resItem = CmbSaveSelect.SelectedItem as GlobalComboBox;
             if (resItem != null)

@@ -696,7 +696,7 @@ namespace Cyleto.MvvM.View
         #endregion
 
         #region 添加与移除
-        private void EmptyStateuc_OnClickAddFoleChanged()
+        private void EmptyStateuc_OnClickAddFileChanged()
         {
             BtnAddFile_Click(null, null);
         }
@@ -711,7 +711,7 @@ namespace Cyleto.MvvM.View
             }
         }
 
-        private void BtnAddFole_Click(object sender, RoutedEventArgs e)
+        private void BtnAddFolder_Click(object sender, RoutedEventArgs e)
         {
             var tempFolderPath = FileHelpBase.OpenFolder("选择文件夹");
             if (string.IsNullOrWhiteSpace(tempFolderPath)) { return; }
@@ -1207,11 +1207,11 @@ namespace Cyleto.MvvM.View
             {
                 if (resItem.Id == 0)
                 {
-                    BtnOpenFole.Visibility = Visibility.Collapsed;
+                    BtnOpenFolder.Visibility = Visibility.Collapsed;
                 }
                 else if (resItem.Id == 1)
                 {
-                    BtnOpenFole.Visibility = Visibility.Visible;
+                    BtnOpenFolder.Visibility = Visibility.Visible;
                     var selectPath = FileHelpBase.OpenFolder("选择音频转换存放的文件夹");
                     if (string.IsNullOrWhiteSpace(selectPath))
                     {
@@ -1261,7 +1261,7 @@ namespace Cyleto.MvvM.View
         /// <summary>
         /// 打开文件夹
         /// </summary>
-        private void BtnOpenFole_Click(object sender, RoutedEventArgs e)
+        private void BtnOpenFolder_Click(object sender, RoutedEventArgs e)
         {
             var resItem = CmbSaveSelect.SelectedItem as GlobalComboBox;
             if (resItem != null)

@@ -1,6 +1,6 @@
 /*
  * 视频转音频页：音频转换页的控件（_1AudioConversionViewUC）配上视频文件的通配符列表
- * AudioFormatHelpBase.Filteitem。行、转换队列（FfmpegTaskManager1）和设置、标签窗口都与音频转换页共用；
+ * AudioFormatHelpBase.FilterItem。行、转换队列（FfmpegTaskManager1）和设置、标签窗口都与音频转换页共用；
  * 音频由 FfmpegHelpBase.ExtractAndConvertAudioAiff（-vn）从视频中取出，再编码成选择的格式。
  * 两页都收到 FfmpegHelpBase 的静态事件，各自只处理自己列表中的行。
  */

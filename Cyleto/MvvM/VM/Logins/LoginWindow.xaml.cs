@@ -13,11 +13,11 @@ namespace Cyleto.MvvM.VM.Logins
     /// </summary>
     public partial class LoginWindow : Window
     {
-        public LgoinViewVM VM { get; set; }
+        public LoginViewVM VM { get; set; }
         public LoginWindow()
         {
             InitializeComponent();
-            this.VM = new LgoinViewVM();
+            this.VM = new LoginViewVM();
             this.DataContext = VM;
             this.Loaded += LoginWindow_Loaded;
             VM.LoginSuccessChange += VM_LoginSuccessChange;

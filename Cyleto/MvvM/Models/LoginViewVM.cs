@@ -11,7 +11,7 @@ using System.Windows.Input;
 
 namespace Cyleto.MvvM.Models
 {
-    public class LgoinViewVM : ObservableObject
+    public class LoginViewVM : ObservableObject
     {
         /// <summary>
         /// Both markers start Hidden, but the constructor always ends with each one either Visible
@@ -19,7 +19,7 @@ namespace Cyleto.MvvM.Models
         /// </summary>
         private Visibility _lastLoginWx = Visibility.Hidden;
         private Visibility _lastLoginPhone = Visibility.Hidden;
-        public LgoinViewVM()
+        public LoginViewVM()
         {
             weChatScanCodeUC = new WeChatScanCodeUC();
             weChatScanCodeUC.ScanCodeSuccessChange += () =>
