@@ -13,7 +13,7 @@ using Cyleto.MvvM.Models;
 namespace Cyleto.MvvM.View._2AudioCombinedView
 {
     /// <summary>
-    /// AudioInformationWindow.xaml 的交互逻辑
+    /// AudioInformation2Window.xaml 的交互逻辑
     /// </summary>
     public partial class AudioInformation2Window : Window
     {
