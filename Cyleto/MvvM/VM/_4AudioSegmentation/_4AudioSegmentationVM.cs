@@ -20,10 +20,10 @@ namespace Cyleto.MvvM.VM._4AudioSegmentation
             return Obc.FirstOrDefault(new System.Func<_4AudioSegmentationItemVM, bool>(w => { return w.HashCode == hashCode; }));
         }
 
-        public void SetObcIsSelect(bool b)
+        public void SetObcIsSelect(bool isSelect)
         {
             if (Obc == null || Obc?.Count <= 0) return;
-            Obc.ToList().ForEach(new System.Action<_4AudioSegmentationItemVM>(w => { w.IsSelect = b; }));
+            Obc.ToList().ForEach(new System.Action<_4AudioSegmentationItemVM>(w => { w.IsSelect = isSelect; }));
         }
 
         internal void SetProgressValue( _4AudioSegmentationItemVM itemVM, double progress)
