@@ -351,8 +351,8 @@ namespace Cyleto.MvvM.View
                         #endregion
                     }
 
-                    KRCLyrics temp = new KRCLyrics();
-                    KRCLyrics temp1 = null;
+                    KRCLyrics krcLyrics = new KRCLyrics();
+                    KRCLyrics loadedLyrics = null;
 
 
 
@@ -365,7 +365,7 @@ namespace Cyleto.MvvM.View
                         // LoadFromFile receives the source so it can see cancellation. The token
                         // is checked again right after, so a click during loading ends the item as
                         // cancelled rather than saved.
-                        temp1 = temp.LoadFromFile(item.FilePath, item.Cts);
+                        loadedLyrics = krcLyrics.LoadFromFile(item.FilePath, item.Cts);
                         if (item.Cts.Token.IsCancellationRequested)
                         {
                             #region 取消任务
@@ -377,7 +377,7 @@ namespace Cyleto.MvvM.View
 
                         // A null result without an exception counts as a failed read, and the loop
                         // moves on.
-                        if (temp1 == null)
+                        if (loadedLyrics == null)
                         {
                             FfmpegHelpBase_OnErrorChanged(item);
                             continue;
@@ -395,7 +395,7 @@ namespace Cyleto.MvvM.View
                     catch (Exception ex)
                     {
                         // An exception whose message is exactly "Header checksum illegal" is not a
-                        // failure. temp1 stays null and execution continues, so the save step
+                        // failure. loadedLyrics stays null and execution continues, so the save step
                         // below copies the source file unchanged to the output path. Any other
                         // message fails the row and shows a message box.
                         if (ex.Message != "Header checksum illegal")
@@ -406,7 +406,7 @@ namespace Cyleto.MvvM.View
                             continue;
                         }
                     }
-                    string tempFFmepgOutPath11 = null;
+                    string outputPath = null;
                     try
                     {
                         // The destination comes from the save entry stored on the row when it was
@@ -415,14 +415,14 @@ namespace Cyleto.MvvM.View
                         // PingOutPath.
                         if (item.OutputFormatItem.CmbSaveSelectItem.Id == 0)
                         {
-                            tempFFmepgOutPath11 = Path.GetDirectoryName(item.FilePath);
+                            outputPath = Path.GetDirectoryName(item.FilePath);
                         }
                         else
                         {
-                            tempFFmepgOutPath11 = item.OutputFormatItem.CmbSaveSelectItem.Contents;
+                            outputPath = item.OutputFormatItem.CmbSaveSelectItem.Contents;
 
 
-                            tempFFmepgOutPath11 = FfmpegHelpBase.PingOutPath(tempFFmepgOutPath11);
+                            outputPath = FfmpegHelpBase.PingOutPath(outputPath);
                         }
 
                         // If the chosen folder fails any of the three checks,
@@ -430,26 +430,26 @@ namespace Cyleto.MvvM.View
                         // named 歌词转换 followed by a yyyy_MM_dd_HH_mm_ss stamp is created under it.
                         // DateTime.Now is read per item, so items finishing in different seconds go to
                         // different subfolders.
-                        if (!FileHelpBase.IsValidPath(tempFFmepgOutPath11)
-                            || !FileHelpBase.CheckFolderAccess(tempFFmepgOutPath11)
-                            || !FileHelpBase.CheckDriveExists(tempFFmepgOutPath11))
+                        if (!FileHelpBase.IsValidPath(outputPath)
+                            || !FileHelpBase.CheckFolderAccess(outputPath)
+                            || !FileHelpBase.CheckDriveExists(outputPath))
                         {
-                            tempFFmepgOutPath11 = AssemblyInfoHelpBase.OutDefaultPath;
+                            outputPath = AssemblyInfoHelpBase.OutDefaultPath;
 
-                            tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, $"歌词转换{DateTime.Now:yyyy_MM_dd_HH_mm_ss}");
+                            outputPath = Path.Combine(outputPath, $"歌词转换{DateTime.Now:yyyy_MM_dd_HH_mm_ss}");
 
-                            if (!Directory.Exists(tempFFmepgOutPath11))
+                            if (!Directory.Exists(outputPath))
                             {
-                                Directory.CreateDirectory(tempFFmepgOutPath11);
+                                Directory.CreateDirectory(outputPath);
                             }
                         }
                         else
                         {
-                            tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, $"歌词转换{DateTime.Now:yyyy_MM_dd_HH_mm_ss}");
+                            outputPath = Path.Combine(outputPath, $"歌词转换{DateTime.Now:yyyy_MM_dd_HH_mm_ss}");
 
-                            if (!Directory.Exists(tempFFmepgOutPath11))
+                            if (!Directory.Exists(outputPath))
                             {
-                                Directory.CreateDirectory(tempFFmepgOutPath11);
+                                Directory.CreateDirectory(outputPath);
                             }
                         }
 
@@ -458,20 +458,20 @@ namespace Cyleto.MvvM.View
                         // row's stored format as its extension. Example: source D:\in\song.src with a
                         // Note of "Lrc" gives song.lrc inside the stamped folder. ReFileName then
                         // receives that full path before anything is written.
-                        tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, Path.GetFileNameWithoutExtension(item.FilePath) + "." + item.OutputFormatItem.CbxDCGSItem.Note.ToLower());
-                        tempFFmepgOutPath11 = FileHelpBase.ReFileName(tempFFmepgOutPath11);
+                        outputPath = Path.Combine(outputPath, Path.GetFileNameWithoutExtension(item.FilePath) + "." + item.OutputFormatItem.CbxDCGSItem.Note.ToLower());
+                        outputPath = FileHelpBase.ReFileName(outputPath);
 
 
-                        // temp1 can be null here only after the "Header checksum illegal" case,
+                        // loadedLyrics can be null here only after the "Header checksum illegal" case,
                         // because every other failed or null load has already moved on. In that case
                         // the source file is copied as is.
-                        if (temp1 != null)
+                        if (loadedLyrics != null)
                         {
-                            temp1.SaveToFileLRC(tempFFmepgOutPath11);
+                            loadedLyrics.SaveToFileLRC(outputPath);
                         }
                         else
                         {
-                            File.Copy(item.FilePath, tempFFmepgOutPath11);
+                            File.Copy(item.FilePath, outputPath);
                         }
                     }
                     catch (Exception)
@@ -485,9 +485,9 @@ namespace Cyleto.MvvM.View
                     // handler runs, so that handler can show the Open button and pass the path to
                     // NormalUserWindow.
                     item.Progress = 100d;
-                    if (File.Exists(tempFFmepgOutPath11))
+                    if (File.Exists(outputPath))
                     {
-                        item.OutFilePath = tempFFmepgOutPath11;
+                        item.OutFilePath = outputPath;
 
                         FfmpegHelpBase_OnSuccessChanged(item);
                     }
@@ -564,8 +564,8 @@ namespace Cyleto.MvvM.View
             #region 判断数据是否存在，或则是否是已选中的数据
             // Nothing happens when no row is ticked, so the confirm window is shown only when
             // there is something to remove.
-            int temp = this.VM.Obc.Where(w => w.IsSelect).Count();
-            if (temp <= 0)
+            int selectedCount = this.VM.Obc.Where(w => w.IsSelect).Count();
+            if (selectedCount <= 0)
             {
                 return;
             }
@@ -701,8 +701,8 @@ namespace Cyleto.MvvM.View
                                 #endregion
                             }
 
-                            KRCLyrics temp = new KRCLyrics();
-                            KRCLyrics temp1 = null;
+                            KRCLyrics krcLyrics = new KRCLyrics();
+                            KRCLyrics loadedLyrics = null;
 
 
 
@@ -712,7 +712,7 @@ namespace Cyleto.MvvM.View
                                 {
                                     FileHelpBase.SetReadOnly(Path.GetDirectoryName(tempHashCodeItem.FilePath));
                                 }
-                                temp1 = temp.LoadFromFile(tempHashCodeItem.FilePath, tempHashCodeItem.Cts);
+                                loadedLyrics = krcLyrics.LoadFromFile(tempHashCodeItem.FilePath, tempHashCodeItem.Cts);
                                 if (tempHashCodeItem.Cts.Token.IsCancellationRequested)
                                 {
                                     #region 取消任务
@@ -722,7 +722,7 @@ namespace Cyleto.MvvM.View
                                     #endregion
                                 }
 
-                                if (temp1 == null)
+                                if (loadedLyrics == null)
                                 {
                                     FfmpegHelpBase_OnErrorChanged(tempHashCodeItem);
                                     return;
@@ -745,60 +745,60 @@ namespace Cyleto.MvvM.View
                                     return;
                                 }
                             }
-                            string tempFFmepgOutPath11 = null;
+                            string outputPath = null;
                             try
                             {
                                 if (tempHashCodeItem.OutputFormatItem.CmbSaveSelectItem.Id == 0)
                                 {
-                                    tempFFmepgOutPath11 = Path.GetDirectoryName(tempHashCodeItem.FilePath);
+                                    outputPath = Path.GetDirectoryName(tempHashCodeItem.FilePath);
                                 }
                                 else
                                 {
-                                    tempFFmepgOutPath11 = tempHashCodeItem.OutputFormatItem.CmbSaveSelectItem.Contents;
+                                    outputPath = tempHashCodeItem.OutputFormatItem.CmbSaveSelectItem.Contents;
 
 
-                                    tempFFmepgOutPath11 = FfmpegHelpBase.PingOutPath(tempFFmepgOutPath11);
+                                    outputPath = FfmpegHelpBase.PingOutPath(outputPath);
                                 }
 
-                                if (!FileHelpBase.IsValidPath(tempFFmepgOutPath11)
-                                    || !FileHelpBase.CheckFolderAccess(tempFFmepgOutPath11)
-                                    || !FileHelpBase.CheckDriveExists(tempFFmepgOutPath11))
+                                if (!FileHelpBase.IsValidPath(outputPath)
+                                    || !FileHelpBase.CheckFolderAccess(outputPath)
+                                    || !FileHelpBase.CheckDriveExists(outputPath))
                                 {
-                                    tempFFmepgOutPath11 = AssemblyInfoHelpBase.OutDefaultPath;
+                                    outputPath = AssemblyInfoHelpBase.OutDefaultPath;
 
                                     // Unlike the batch, the subfolder here is a plain 歌词转换 with no
                                     // time stamp, so repeated single conversions share one folder.
                                     // ReFileName still receives the full output path before it is
                                     // written.
-                                    tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, "歌词转换");
+                                    outputPath = Path.Combine(outputPath, "歌词转换");
 
-                                    if (!Directory.Exists(tempFFmepgOutPath11))
+                                    if (!Directory.Exists(outputPath))
                                     {
-                                        Directory.CreateDirectory(tempFFmepgOutPath11);
+                                        Directory.CreateDirectory(outputPath);
                                     }
                                 }
                                 else
                                 {
-                                    tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, "歌词转换");
+                                    outputPath = Path.Combine(outputPath, "歌词转换");
 
-                                    if (!Directory.Exists(tempFFmepgOutPath11))
+                                    if (!Directory.Exists(outputPath))
                                     {
-                                        Directory.CreateDirectory(tempFFmepgOutPath11);
+                                        Directory.CreateDirectory(outputPath);
                                     }
                                 }
 
 
-                                tempFFmepgOutPath11 = Path.Combine(tempFFmepgOutPath11, Path.GetFileNameWithoutExtension(tempHashCodeItem.FilePath) + "." + tempHashCodeItem.OutputFormatItem.CbxDCGSItem.Note.ToLower());
-                                tempFFmepgOutPath11 = FileHelpBase.ReFileName(tempFFmepgOutPath11);
+                                outputPath = Path.Combine(outputPath, Path.GetFileNameWithoutExtension(tempHashCodeItem.FilePath) + "." + tempHashCodeItem.OutputFormatItem.CbxDCGSItem.Note.ToLower());
+                                outputPath = FileHelpBase.ReFileName(outputPath);
 
 
-                                if (temp1 != null)
+                                if (loadedLyrics != null)
                                 {
-                                    temp1.SaveToFileLRC(tempFFmepgOutPath11);
+                                    loadedLyrics.SaveToFileLRC(outputPath);
                                 }
                                 else
                                 {
-                                    File.Copy(tempHashCodeItem.FilePath, tempFFmepgOutPath11);
+                                    File.Copy(tempHashCodeItem.FilePath, outputPath);
                                 }
                             }
                             catch (Exception)
@@ -807,9 +807,9 @@ namespace Cyleto.MvvM.View
                                 return;
                             }
                             tempHashCodeItem.Progress = 100d;
-                            if (File.Exists(tempFFmepgOutPath11))
+                            if (File.Exists(outputPath))
                             {
-                                tempHashCodeItem.OutFilePath = tempFFmepgOutPath11;
+                                tempHashCodeItem.OutFilePath = outputPath;
 
                                 FfmpegHelpBase_OnSuccessChanged(tempHashCodeItem);
                             }
@@ -1074,9 +1074,9 @@ namespace Cyleto.MvvM.View
                         continue;
                     }
 
-                    // A blank return value puts the path in the error list. FFmepgHot is stored on
+                    // A blank return value puts the path in the error list. isSpecialFormat is stored on
                     // the row as SpecialFormat.
-                    string FileMainName = AudioFormatHelpBase.SetDecryptionArray(item, out bool FFmepgHot);
+                    string FileMainName = AudioFormatHelpBase.SetDecryptionArray(item, out bool isSpecialFormat);
                     if (string.IsNullOrWhiteSpace(FileMainName))
                     {
                         ErrorMsgArray.Add(item ?? "");
@@ -1103,7 +1103,7 @@ namespace Cyleto.MvvM.View
                     _6LyricsConversionItemVM AddHashCodeFileInfoItem = this.SetAdd_6LyricsConversionItemVM(AddFileInfoItem);
 
 
-                    AddHashCodeFileInfoItem.SpecialFormat = FFmepgHot;
+                    AddHashCodeFileInfoItem.SpecialFormat = isSpecialFormat;
                     // The format and save entries selected when AddFile started are stored on the
                     // row. Conversion later reads them from OutputFormatItem, so changing the
                     // ComboBoxes afterwards does not affect rows already in the list.
@@ -1334,7 +1334,7 @@ namespace Cyleto.MvvM.View
                         continue;
                     }
 
-                    string FileMainName = AudioFormatHelpBase.SetDecryptionArray(item, out bool FFmepgHot);
+                    string FileMainName = AudioFormatHelpBase.SetDecryptionArray(item, out bool isSpecialFormat);
                     if (string.IsNullOrWhiteSpace(FileMainName))
                     {
                         ErrorMsgArray.Add(item ?? "");
@@ -1359,7 +1359,7 @@ namespace Cyleto.MvvM.View
                     _6LyricsConversionItemVM AddHashCodeFileInfoItem = this.SetAdd_6LyricsConversionItemVM(AddFileInfoItem);
 
 
-                    AddHashCodeFileInfoItem.SpecialFormat = FFmepgHot;
+                    AddHashCodeFileInfoItem.SpecialFormat = isSpecialFormat;
                     AddHashCodeFileInfoItem.OutputFormatItem = new OutputFormatHelpBase(tempCbxDCGS, null, null, null, 0, tempCmbSaveSelect);
 
                     tempObc.Add(AddHashCodeFileInfoItem);
@@ -1709,8 +1709,8 @@ namespace Cyleto.MvvM.View
                         MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed);
                     };
 
-                    bool temp22 = wd.ShowDialog().GetValueOrDefault();
-                    if (!temp22)
+                    bool dialogResult = wd.ShowDialog().GetValueOrDefault();
+                    if (!dialogResult)
                     {
                         MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed);
                     }
