@@ -27,8 +27,8 @@ public static class PenguinFileFilterHelpBase
     /// <returns></returns>
     public static string OpenQQMusic(string processName = "QQMusic")
     {
-        bool is_open = false;
-        string reload_path = null;
+        bool isFound = false;
+        string playerPath = null;
 
         try
         {
@@ -54,15 +54,15 @@ public static class PenguinFileFilterHelpBase
                     {
                         if (System.IO.File.Exists(kp))
                         {
-                            is_open = true;
-                            reload_path = kp;
+                            isFound = true;
+                            playerPath = kp;
                             break;
                         }
                     }
                     catch { }
                 }
 
-                if (!is_open)
+                if (!isFound)
                 {
                     // 目标路径 绕过 微信那个 企鹅音乐下载器
                     // 使用该方法获取 线下 企鹅的 当前系统 路径
@@ -70,12 +70,12 @@ public static class PenguinFileFilterHelpBase
 
                     if (string.IsNullOrWhiteSpace(TargetPath))
                     {
-                        is_open = false;
+                        isFound = false;
                     }
                     else
                     {
-                        is_open = true;
-                        reload_path = TargetPath;
+                        isFound = true;
+                        playerPath = TargetPath;
                     }
                 }
 
@@ -83,8 +83,8 @@ public static class PenguinFileFilterHelpBase
             }
             else
             {
-                is_open = true;
-                reload_path = "1";
+                isFound = true;
+                playerPath = "1";
             }
 
         }
@@ -92,10 +92,10 @@ public static class PenguinFileFilterHelpBase
         {
             // Any exception, including one from the shortcut scan, ends the lookup before a path
             // is stored, so the method returns null.
-            is_open = false;
+            isFound = false;
         }
 
-        return reload_path;
+        return playerPath;
     }
 
 

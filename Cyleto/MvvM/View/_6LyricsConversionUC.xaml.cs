@@ -1821,13 +1821,13 @@ namespace Cyleto.MvvM.View
             if (comboboxitem?.Id == -1)
             {
                 //这里有对路径的判断
-                bool? temp = AssemblyInfoHelpBase.NoFileSaveWindow(comboboxitem.Note);
-                if (temp == null)
+                bool? windowResult = AssemblyInfoHelpBase.NoFileSaveWindow(comboboxitem.Note);
+                if (windowResult == null)
                 {
                     return false;
                 }
                 //显示了默认信息
-                if (!(bool)temp)
+                if (!(bool)windowResult)
                 {
                     this.CmbSaveSelect.ItemsSource = null;
                     this.CmbSaveSelect.ItemsSource = AssemblyInfoHelpBase.SaveFilePathArray;

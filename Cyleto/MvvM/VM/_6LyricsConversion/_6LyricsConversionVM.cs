@@ -32,14 +32,14 @@ namespace Cyleto.MvvM.VM._6LyricsConversion
             return Obc.Where(w => w.HashCode == hashCode).FirstOrDefault();
         }
 
-        public void SetObcIsSelect(bool b)
+        public void SetObcIsSelect(bool isSelect)
         {
             if (Obc == null || Obc?.Count <= 0)
             {
                 return;
             }
             // Iterates a copy, and each item raises its own IsSelect change.
-            Obc.ToList().ForEach(w => w.IsSelect = b);
+            Obc.ToList().ForEach(w => w.IsSelect = isSelect);
         }
     }
 
