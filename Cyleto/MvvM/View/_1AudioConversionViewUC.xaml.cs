@@ -150,15 +150,15 @@ namespace Cyleto.MvvM.View
             }
             MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Visible);
             // 转换后跳出广告弹窗
-            StaticForm.NormalUserWindow conveN = new StaticForm.NormalUserWindow(outputPathFileName, false);
+            StaticForm.NormalUserWindow normalUserWindow = new StaticForm.NormalUserWindow(outputPathFileName, false);
             try
             {
-                conveN.Owner = MainWindow.Pub_Initialize;
+                normalUserWindow.Owner = MainWindow.Pub_Initialize;
             }
             catch { }
-            conveN.OnCloseVIPChanged += new System.Action(() => { MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed); });
-            conveN.OnOpenVIPChanged += new System.Action(() => { MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed); });
-            if (conveN.ShowDialog() != true)
+            normalUserWindow.OnCloseVIPChanged += new System.Action(() => { MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed); });
+            normalUserWindow.OnOpenVIPChanged += new System.Action(() => { MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed); });
+            if (normalUserWindow.ShowDialog() != true)
             {
                 MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed);
             }
@@ -577,9 +577,9 @@ namespace Cyleto.MvvM.View
                 removedFileWindow.Owner = MainWindow.Pub_Initialize;
             }
             catch { }
-            var bl = removedFileWindow.ShowDialog();
+            var result = removedFileWindow.ShowDialog();
             MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed);
-            if (bl == true)
+            if (result == true)
             {
                 Cbxlistview.IsChecked = false;
                 VM.Obc?.Clear();
@@ -605,7 +605,7 @@ namespace Cyleto.MvvM.View
             addFileProgress.OnCancelChanged += new Action(() => { IsCancel = true; });
             addFileProgress.SetIndexData("添加进度", fileArray[0], "正在添加中", fileArray.Length, AddFileIndex);
             addFileProgress.Show();
-            List<string> AnyMsgArray = new List<string>();
+            List<string> DuplicateMsgArray = new List<string>();
             List<string> ErrorMsgArray = new List<string>();
             var tempObc = new List<_1AudioConversionItemVM>();
             var existPaths = new HashSet<string>(VM.Obc.Select(w => w.FilePath), StringComparer.OrdinalIgnoreCase);
@@ -617,10 +617,10 @@ namespace Cyleto.MvvM.View
                 foreach (var item in fileArray)
                 {
                     if (IsCancel) { break; }
-                    Dispatcher.Invoke(new Action(() => { addFileProgress.SetData(item, (double)AddFileIndex / (double)fileArray.Length * 100, AddFileIndex); }));
+                    Dispatcher.Invoke(new Action(() => { addFileProgress.SetData(item, (double)AddFileIndex / fileArray.Length * 100, AddFileIndex); }));
                     if (!existPaths.Add(item))
                     {
-                        AnyMsgArray.Add(item);
+                        DuplicateMsgArray.Add(item);
                         continue;
                     }
                     string outputFile = AudioFormatHelpBase.SetDecryptionArray(item, out bool IsValidFormat);
@@ -629,16 +629,16 @@ namespace Cyleto.MvvM.View
                         ErrorMsgArray.Add(item ?? "");
                         continue;
                     }
-                    var ffplayfilePath = FfmpegHelpBase.GetFfprobe(outputFile, out string ffplayfilePath2);
-                    if (!File.Exists(ffplayfilePath))
+                    var ffprobeJsonPath = FfmpegHelpBase.GetFfprobe(outputFile, out string jsonPathToDelete);
+                    if (!File.Exists(ffprobeJsonPath))
                     {
                         ErrorMsgArray.Add(item ?? "");
                         continue;
                     }
-                    var tempHashCodeItem = SetAdd_1AudioConversionItemVM(ffplayfilePath, item, outputFile);
+                    var tempHashCodeItem = SetAdd_1AudioConversionItemVM(ffprobeJsonPath, item, outputFile);
                     try
                     {
-                        File.Delete(ffplayfilePath2);
+                        File.Delete(jsonPathToDelete);
                     }
                     catch { }
                     if (tempHashCodeItem == null)
@@ -671,9 +671,9 @@ namespace Cyleto.MvvM.View
                     {
                         WarningMessageShow(ErrorMsgArray);
                     }
-                    if (AnyMsgArray.Count > 0)
+                    if (DuplicateMsgArray.Count > 0)
                     {
-                        WarningMessage3Show(AnyMsgArray);
+                        WarningMessage3Show(DuplicateMsgArray);
                     }
                 }));
             });
@@ -758,21 +758,21 @@ namespace Cyleto.MvvM.View
                 json = File.ReadAllText(json);
                 if (!string.IsNullOrWhiteSpace(json))
                 {
-                    var jayobj = Newtonsoft.Json.Linq.JObject.Parse(json);
-                    var streams = jayobj["streams"] as Newtonsoft.Json.Linq.JArray;
+                    var jsonObject = Newtonsoft.Json.Linq.JObject.Parse(json);
+                    var streams = jsonObject["streams"] as Newtonsoft.Json.Linq.JArray;
                     var audioStream = streams?.FirstOrDefault(w => w["codec_type"]?.ToString() == "audio");
                     if (streams != null && streams.Count > 0 && audioStream == null)
                     {
                         return null;
                     }
-                    var tags = jayobj["format"]?["tags"] ?? audioStream?["tags"];
+                    var tags = jsonObject["format"]?["tags"] ?? audioStream?["tags"];
                     if (tags != null)
                     {
                         itemVM.SetAudioInformationItem((tags["title"] ?? "").ToString(), (tags["artist"] ?? "").ToString(), (tags["album"] ?? "").ToString(), (tags["date"] ?? tags["year"] ?? "").ToString(), (tags["genre"] ?? "").ToString());
                     }
-                    var sizeString = jayobj["format"]?["size"]?.ToString() ?? "0";
+                    var sizeString = jsonObject["format"]?["size"]?.ToString() ?? "0";
                     itemVM.Size = long.TryParse(sizeString, out var size) ? size : 0;
-                    if (double.TryParse(jayobj["format"]?["duration"]?.ToString() ?? "0", System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var durationInSeconds))
+                    if (double.TryParse(jsonObject["format"]?["duration"]?.ToString() ?? "0", System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var durationInSeconds))
                     {
                         itemVM.Duration = TimeSpan.FromSeconds(durationInSeconds);
                     }

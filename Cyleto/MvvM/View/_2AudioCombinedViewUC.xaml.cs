@@ -114,15 +114,15 @@ namespace Cyleto.MvvM.View
 
                 MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Visible);
                 // 转换后跳出广告弹窗
-                StaticForm.NormalUserWindow conveN = new StaticForm.NormalUserWindow(OutFilePath, false);
+                StaticForm.NormalUserWindow normalUserWindow = new StaticForm.NormalUserWindow(OutFilePath, false);
                 try
                 {
-                    conveN.Owner = MainWindow.Pub_Initialize;
+                    normalUserWindow.Owner = MainWindow.Pub_Initialize;
                 }
                 catch { }
-                conveN.OnCloseVIPChanged += new System.Action(() => { MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed); });
-                conveN.OnOpenVIPChanged += new System.Action(() => { MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed); });
-                if (conveN.ShowDialog() != true)
+                normalUserWindow.OnCloseVIPChanged += new System.Action(() => { MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed); });
+                normalUserWindow.OnOpenVIPChanged += new System.Action(() => { MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed); });
+                if (normalUserWindow.ShowDialog() != true)
                 {
                     MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed);
                 }
@@ -431,9 +431,9 @@ namespace Cyleto.MvvM.View
                 removedFileWindow.Owner = MainWindow.Pub_Initialize;
             }
             catch { }
-            var bl = removedFileWindow.ShowDialog();
+            var result = removedFileWindow.ShowDialog();
             MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed);
-            if (bl == true)
+            if (result == true)
             {
                 Cbxlistview.IsChecked = false;
                 VM.Obc?.Clear();
@@ -498,10 +498,10 @@ namespace Cyleto.MvvM.View
                 ShowWarningMessage(WarningMessageType.Warning, "选择的文件夹的路径存放位置有异常，请重新选择。", "选择的文件夹的路径存放位置有异常，请重新选择。");
                 return;
             }
-            List<string> fileArraydic = null;
+            List<string> allFiles = null;
             try
             {
-                fileArraydic = Directory.EnumerateFiles(@tempFolderPath, "*.*", SearchOption.AllDirectories).ToList();
+                allFiles = Directory.EnumerateFiles(tempFolderPath, "*.*", SearchOption.AllDirectories).ToList();
             }
             catch (Exception)
             {
@@ -509,7 +509,7 @@ namespace Cyleto.MvvM.View
                 return;
             }
             var filterArray = AudioFormatHelpBase.AudioConversionFile.Split(';').ToList();
-            List<string> fileArray = fileArraydic?.Count > 0 ? FileHelpBase.GetFiles(tempFolderPath, filterArray) : null;
+            List<string> fileArray = allFiles?.Count > 0 ? FileHelpBase.GetFiles(tempFolderPath, filterArray) : null;
             if (fileArray == null || fileArray?.Count <= 0)
             {
                 ShowWarningMessage(WarningMessageType.Warning, "这个文件夹没有找到音频文件。", "这个文件夹没有找到音频文件。");
@@ -536,7 +536,7 @@ namespace Cyleto.MvvM.View
             addFileProgress.OnCancelChanged += new Action(() => { IsCancel = true; });
             addFileProgress.SetIndexData("添加进度", fileArray[0], "正在添加中", fileArray.Count, AddFileIndex);
             addFileProgress.Show();
-            List<string> AnyMsgArray = new List<string>();
+            List<string> DuplicateMsgArray = new List<string>();
             List<string> ErrorMsgArray = new List<string>();
             var tempObc = new List<_2AudioCombinedItemVM>();
             Task.Factory.StartNew(() =>
@@ -544,10 +544,10 @@ namespace Cyleto.MvvM.View
                 foreach (var item in fileArray)
                 {
                     if (IsCancel) { break; }
-                    Dispatcher.Invoke(new Action(() => { addFileProgress.SetData(item, (double)AddFileIndex / (double)fileArray.Count * 100, AddFileIndex); }));
+                    Dispatcher.Invoke(new Action(() => { addFileProgress.SetData(item, (double)AddFileIndex / fileArray.Count * 100, AddFileIndex); }));
                     if (VM.Obc.Any(w => w.FilePath == item))
                     {
-                        AnyMsgArray.Add(item);
+                        DuplicateMsgArray.Add(item);
                         continue;
                     }
                     string outputFile = AudioFormatHelpBase.SetDecryptionArray(item, out bool IsValidFormat);
@@ -556,10 +556,10 @@ namespace Cyleto.MvvM.View
                         ErrorMsgArray.Add(item ?? "");
                         continue;
                     }
-                    var ffplayfilePath = FfmpegHelpBase.GetFfprobe(outputFile, out string ffplayfilePath2);
-                    if (File.Exists(ffplayfilePath))
+                    var ffprobeJsonPath = FfmpegHelpBase.GetFfprobe(outputFile, out string jsonPathToDelete);
+                    if (File.Exists(ffprobeJsonPath))
                     {
-                        var tempHashCodeItem = SetAdd_2AudioCombinedItemVM(ffplayfilePath, item, outputFile);
+                        var tempHashCodeItem = SetAdd_2AudioCombinedItemVM(ffprobeJsonPath, item, outputFile);
                         if (tempHashCodeItem == null ||
                             (IsValidFormat == false && tempHashCodeItem.BitRate == 0 && tempHashCodeItem.Size == 0 && tempHashCodeItem.Channels == 0 && tempHashCodeItem.Duration.TotalMilliseconds <= 0))
                         {
@@ -573,7 +573,7 @@ namespace Cyleto.MvvM.View
                         AddFileIndex++;
                         try
                         {
-                            File.Delete(ffplayfilePath2);
+                            File.Delete(jsonPathToDelete);
                         }
                         catch { }
                     }
@@ -594,9 +594,9 @@ namespace Cyleto.MvvM.View
                     {
                         WarningMessageShow(ErrorMsgArray);
                     }
-                    if (AnyMsgArray.Count > 0)
+                    if (DuplicateMsgArray.Count > 0)
                     {
-                        WarningMessage3Show(AnyMsgArray);
+                        WarningMessage3Show(DuplicateMsgArray);
                     }
                 }));
             });
@@ -614,14 +614,14 @@ namespace Cyleto.MvvM.View
                 json = File.ReadAllText(json);
                 if (!string.IsNullOrWhiteSpace(json))
                 {
-                    var jayobj = Newtonsoft.Json.Linq.JObject.Parse(json.ToLower());
-                    var sizeString = jayobj["format"]?["size"]?.ToString() ?? "0";
+                    var jsonObject = Newtonsoft.Json.Linq.JObject.Parse(json.ToLower());
+                    var sizeString = jsonObject["format"]?["size"]?.ToString() ?? "0";
                     itemVM.Size = long.TryParse(sizeString, out var size) ? size : 0;
-                    if (double.TryParse(jayobj["format"]?["duration"]?.ToString() ?? "0", out var durationInSeconds))
+                    if (double.TryParse(jsonObject["format"]?["duration"]?.ToString() ?? "0", out var durationInSeconds))
                     {
                         itemVM.Duration = TimeSpan.FromSeconds(durationInSeconds);
                     }
-                    var firstStream = jayobj["streams"]?[0];
+                    var firstStream = jsonObject["streams"]?[0];
                     itemVM.SampleRate = long.Parse(firstStream?["sample_rate"]?.ToString() ?? "0");
                     itemVM.Channels = long.Parse(firstStream?["channels"]?.ToString() ?? "0");
                     itemVM.BitRate = long.Parse(firstStream?["bit_rate"]?.ToString() ?? "0");
@@ -1050,13 +1050,13 @@ namespace Cyleto.MvvM.View
                     st.Flush();
                     st.Close();
                     AssemblyInfoHelpBase.SaveFilePathArray.Remove(AssemblyInfoHelpBase.SaveFilePathArray[0]);
-                    GlobalComboBox comboBoxItem2 = new GlobalComboBox()
+                    GlobalComboBox folderItem = new GlobalComboBox()
                     {
                         Id = -1,
                         Note = selectPath,
                         Contents = selectPath,
                     };
-                    AssemblyInfoHelpBase.SaveFilePathArray.Insert(0, comboBoxItem2);
+                    AssemblyInfoHelpBase.SaveFilePathArray.Insert(0, folderItem);
                     CmbSaveSelect.ItemsSource = null;
                     CmbSaveSelect.ItemsSource = AssemblyInfoHelpBase.SaveFilePathArray;
                     CmbSaveSelect.SelectedIndex = 0;
