@@ -33,7 +33,7 @@ namespace Cyleto.MvvM.VM._2AudioCombined
         public _2AudioCombinedItemVM GetObcHashCode(string hashCode)
         {
             if (Obc == null || Obc?.Count <= 0) return null;
-            return Obc.FirstOrDefault(new System.Func<_2AudioCombinedItemVM, bool>(w => { return w.HashCode == hashCode; }));
+            return Obc.FirstOrDefault(w => w.HashCode == hashCode);
         }
 
         public void SetAudioInformationItem(string title, string artist, string album, string year, string genre)
@@ -48,16 +48,16 @@ namespace Cyleto.MvvM.VM._2AudioCombined
         public void SetObcIsSelect(bool b)
         {
             if (Obc == null || Obc?.Count <= 0) return;
-            Obc.ToList().ForEach(new System.Action<_2AudioCombinedItemVM>(w => { w.IsSelect = b; }));
+            Obc.ToList().ForEach(w => w.IsSelect = b);
         }
 
         public void SetObcOrderBy()
         {
-            List<_2AudioCombinedItemVM> _obcVMS = Obc.OrderBy(w => w.SerialNumber).ToList();
+            List<_2AudioCombinedItemVM> sortedItems = Obc.OrderBy(w => w.SerialNumber).ToList();
             Obc.Clear();
-            foreach (var _item in _obcVMS)
+            foreach (var item in sortedItems)
             {
-                Obc.Add(_item);
+                Obc.Add(item);
             }
         }
     }

@@ -79,12 +79,12 @@ namespace Cyleto.MvvM.View._1AudioConversionView
         {
             // Fills the three dependent combos for the chosen format and applies defaults: first
             // entry for CbxCYL and CbxSD, last entry for CbxZL.
-            var Parent = CbxDCGS.SelectedIndex;
+            var formatIndex = CbxDCGS.SelectedIndex;
             int cyl = 0;
             int sd = 0;
             int zl = 0;
 
-            AudioFormatHelpBase.GetDCGSArray(Parent, out _cylArray, out _sdArray, out _zlArray);
+            AudioFormatHelpBase.GetDCGSArray(formatIndex, out _cylArray, out _sdArray, out _zlArray);
 
             cyl = 0;
             sd = 0;
@@ -160,12 +160,12 @@ namespace Cyleto.MvvM.View._1AudioConversionView
                     // The chosen folder replaces slot 0 with Id -1, so selecting it later does not
                     // reopen the picker.
                     _saveFilePathArray.Remove(_saveFilePathArray[0]);
-                    GlobalComboBox selectGlobal = new GlobalComboBox() {
+                    GlobalComboBox folderItem = new GlobalComboBox() {
                         Id = -1, 
                         Note = SelectPath, 
                         Contents = SelectPath
                     };
-                    _saveFilePathArray.Insert(0, selectGlobal);
+                    _saveFilePathArray.Insert(0, folderItem);
                     
                     CmbSaveSelect.ItemsSource = null;
                     CmbSaveSelect.ItemsSource = AssemblyInfoHelpBase.SaveFilePathArray;

@@ -23,16 +23,16 @@ namespace Cyleto.MvvM.View._2AudioCombinedView
         //保存修改，打标签中保存功能触发
         public event Action<AudioFileInformationModels> OnSaveChanged;
         /// <summary>
-        /// 构造函数，使用传入的音频信息模型tempinformationModels，初始化界面。
+        /// 构造函数，使用传入的音频信息模型informationModel，初始化界面。
         /// </summary>
-        /// <param name="tempinformationModels"></param>
-        public AudioInformation2Window(AudioFileInformationModels tempinformationModels)
+        /// <param name="informationModel"></param>
+        public AudioInformation2Window(AudioFileInformationModels informationModel)
         {
             InitializeComponent();
             // Loaded fires only after the window is shown, so the model assigned below is already
             // set when the handler fills the boxes.
             this.Loaded += AudioInformationWindow_Loaded;
-            this._sourceInformationModels = tempinformationModels;
+            this._sourceInformationModels = informationModel;
         }
         /// <summary>
         /// 界面加载时想修改信息界面中传入信息
