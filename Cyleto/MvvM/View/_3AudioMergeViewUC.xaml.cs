@@ -96,15 +96,15 @@ namespace Cyleto.MvvM.View
                     string outputPathFileName = obj.OutFilePath;
 
                     // 转换后跳出广告弹窗
-                    StaticForm.NormalUserWindow conveN = new StaticForm.NormalUserWindow(outputPathFileName, false);
+                    StaticForm.NormalUserWindow normalUserWindow = new StaticForm.NormalUserWindow(outputPathFileName, false);
                     try
                     {
-                        conveN.Owner = MainWindow.Pub_Initialize;
+                        normalUserWindow.Owner = MainWindow.Pub_Initialize;
                     }
                     catch { }
-                    conveN.OnCloseVIPChanged += new System.Action(() => { MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed); });
-                    conveN.OnOpenVIPChanged += new System.Action(() => { MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed); });
-                    if (conveN.ShowDialog() != true)
+                    normalUserWindow.OnCloseVIPChanged += new System.Action(() => { MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed); });
+                    normalUserWindow.OnOpenVIPChanged += new System.Action(() => { MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed); });
+                    if (normalUserWindow.ShowDialog() != true)
                     {
                         MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed);
                     }
@@ -769,9 +769,9 @@ namespace Cyleto.MvvM.View
                 removedFileWindow.Owner = MainWindow.Pub_Initialize;
             }
             catch { }
-            var bl = removedFileWindow.ShowDialog();
+            var result = removedFileWindow.ShowDialog();
             MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed);
-            if (bl == true)
+            if (result == true)
             {
                 Cbxlistview.IsChecked = false;
                 VM.Obc?.Clear();
@@ -813,17 +813,17 @@ namespace Cyleto.MvvM.View
                 ShowFolderWarning(WarningMessageType.Warning, "选择的文件夹的路径存放位置有异常，请重新选择。", "选择的文件夹的路径存放位置有异常，请重新选择。");
                 return;
             }
-            List<string> fileArraydic = null;
+            List<string> allFiles = null;
             try
             {
-                fileArraydic = Directory.EnumerateFiles(@tempFolderPath, "*.*", SearchOption.AllDirectories).ToList();
+                allFiles = Directory.EnumerateFiles(@tempFolderPath, "*.*", SearchOption.AllDirectories).ToList();
             }
             catch (Exception)
             {
                 ShowFolderWarning(WarningMessageType.Prompt, "无法访问所选文件夹", "请尝试点击“添加文件”按钮，选择这个文件夹的音频文件。");
                 return;
             }
-            if (fileArraydic == null || fileArraydic.Count <= 0)
+            if (allFiles == null || allFiles.Count <= 0)
             {
                 ShowFolderWarning(WarningMessageType.Warning, "这个文件夹没有找到音频文件。", "这个文件夹没有找到音频文件。");
                 return;
@@ -893,10 +893,10 @@ namespace Cyleto.MvvM.View
                         ErrorMsgArray.Add(item ?? "");
                         continue;
                     }
-                    var ffplayfilePath = FfmpegHelpBase.GetFfprobe(outputFile, out string ffplayfilePath2);
-                    if (File.Exists(ffplayfilePath))
+                    var jsonFilePath = FfmpegHelpBase.GetFfprobe(outputFile, out string outJsonFilePath);
+                    if (File.Exists(jsonFilePath))
                     {
-                        var tempHashCodeItem = SetAdd_3AudioMergeItemVM(ffplayfilePath, item, outputFile);
+                        var tempHashCodeItem = SetAdd_3AudioMergeItemVM(jsonFilePath, item, outputFile);
                         if (tempHashCodeItem == null)
                         {
                             ErrorMsgArray.Add(item ?? "");
@@ -916,7 +916,7 @@ namespace Cyleto.MvvM.View
                         AddFileIndex++;
                         try
                         {
-                            File.Delete(ffplayfilePath2);
+                            File.Delete(outJsonFilePath);
                         }
                         catch
                         {
@@ -986,19 +986,19 @@ namespace Cyleto.MvvM.View
                 if (!string.IsNullOrWhiteSpace(json))
                 {
                     json = json.ToLower();
-                    var jayobj = Newtonsoft.Json.Linq.JObject.Parse(json);
-                    var tags = jayobj["format"]?["tags"] ?? jayobj["streams"]?[0]?["tags"];
+                    var jsonObject = Newtonsoft.Json.Linq.JObject.Parse(json);
+                    var tags = jsonObject["format"]?["tags"] ?? jsonObject["streams"]?[0]?["tags"];
                     if (tags != null)
                     {
                         _3AudioMergeItemVM.SetAudioInformationItem((tags["title"] ?? "").ToString(), (tags["artist"] ?? "").ToString(), (tags["album"] ?? "").ToString(), (tags["date"] ?? tags["year"] ?? "").ToString(), (tags["genre"] ?? "").ToString());
                     }
-                    var sizeString = jayobj["format"]?["size"]?.ToString() ?? "0";
+                    var sizeString = jsonObject["format"]?["size"]?.ToString() ?? "0";
                     _3AudioMergeItemVM.Size = long.TryParse(sizeString, out var size) ? size : 0;
-                    if (double.TryParse(jayobj["format"]?["duration"]?.ToString() ?? "0", out var durationInSeconds))
+                    if (double.TryParse(jsonObject["format"]?["duration"]?.ToString() ?? "0", out var durationInSeconds))
                     {
                         _3AudioMergeItemVM.Duration = TimeSpan.FromSeconds(durationInSeconds);
                     }
-                    var firstStream = jayobj["streams"]?[0];
+                    var firstStream = jsonObject["streams"]?[0];
                     _3AudioMergeItemVM.SampleRate = long.Parse(firstStream?["sample_rate"]?.ToString() ?? "0");
                     _3AudioMergeItemVM.Channels = long.Parse(firstStream?["channels"]?.ToString() ?? "0");
                     _3AudioMergeItemVM.BitRate = long.Parse(firstStream?["bit_rate"]?.ToString() ?? "0");
