@@ -250,10 +250,10 @@ namespace Cyleto.MvvM.View._3AudioMergeView
                 // The slider value is a fraction of the source size, and dividing by 1024 twice
                 // gives the MB shown beside the box: 20,971,520 × 0.5 = 10,485,760, shown as
                 // 10.00.
-                var w = SourceVM.Size * e.NewValue;
-                w = w / 1024 / 1024;
+                var sizeInMB = SourceVM.Size * e.NewValue;
+                sizeInMB = sizeInMB / 1024 / 1024;
                 // Writing Text raises numberTbx_TextChanged, which clamps the value.
-                numberTbx.Text = w.ToString("F2");
+                numberTbx.Text = sizeInMB.ToString("F2");
             }
         }
         /// <summary>
@@ -266,7 +266,7 @@ namespace Cyleto.MvvM.View._3AudioMergeView
             // SourceVM is null until Set_3AudioMergeItemVM has set the bounds. Empty or
             // unfinished text (e.g. while the user clears the box) is left alone instead of
             // throwing out of the handler.
-            if (SourceVM == null || !double.TryParse(numberTbx.Text, out double x))
+            if (SourceVM == null || !double.TryParse(numberTbx.Text, out double value))
             {
                 return;
             }
@@ -275,11 +275,11 @@ namespace Cyleto.MvvM.View._3AudioMergeView
                 // An out-of-range value is replaced with the nearer bound, and writing Text
                 // re-enters this handler once with the in-range value. For example, with Minimum
                 // 5.00, typing 3 turns the text into 5.00. The slider is not moved to match.
-                if (x < this.Minimum)
+                if (value < this.Minimum)
                 {
                     numberTbx.Text = this.Minimum.ToString("f2");
                 }
-                else if (x > this.Maxnum)
+                else if (value > this.Maxnum)
                 {
                     numberTbx.Text = this.Maxnum.ToString("f2");
                 }
@@ -310,15 +310,15 @@ namespace Cyleto.MvvM.View._3AudioMergeView
             runSize.Text = itemVM.SizeValue;
 
             //设置选中时的模式
-            var x = this.SourceVM.Size * 0.1;
+            var minimumMB = this.SourceVM.Size * 0.1;
             // The range is in MB, from 10% of the source up to the whole source: a 52,428,800-byte
             // source gives 5.00 to 50.00.
-            x = x / 1024 / 1024;
-            Minimum = x;
+            minimumMB = minimumMB / 1024 / 1024;
+            Minimum = minimumMB;
             Maxnum = this.SourceVM.Size / 1024d / 1024d;
             // The box gets whole-number bounds that enclose the exact range: 5.0 gives 5, and 50.0
             // gives 51.
-            numberTbx.Minimum = (int)x; ;
+            numberTbx.Minimum = (int)minimumMB;
             numberTbx.Maxnum = (int)Maxnum + 1;
             switch (itemVM.ModelType)
             {
@@ -360,14 +360,14 @@ namespace Cyleto.MvvM.View._3AudioMergeView
                         // bitrate as text, and checking the match raises RadKbps_Checked and sets
                         // BitRate. With no match, no preset is checked and BitRate keeps its
                         // current value.
-                        foreach (var wrapItem in UfgBitRateModels.Children)
+                        foreach (var child in UfgBitRateModels.Children)
                         {
-                            RadioButton wrapItem1 = wrapItem as RadioButton;
-                            if (wrapItem1 != null)
+                            RadioButton radioButton = child as RadioButton;
+                            if (radioButton != null)
                             {
-                                if (wrapItem1.Uid.ToString() == itemVM.BitRateTypeItem.BitRate.ToString())
+                                if (radioButton.Uid.ToString() == itemVM.BitRateTypeItem.BitRate.ToString())
                                 {
-                                    wrapItem1.IsChecked = true;
+                                    radioButton.IsChecked = true;
                                     break;
                                 }
                             }
@@ -391,7 +391,7 @@ namespace Cyleto.MvvM.View._3AudioMergeView
             object returnObject = null;
 
             //修改带输出VM的参数
-            SourceVM.OutputFormatItem.CbxDCGSItem = this.CbxDCGS.SelectedItem as GlobalComboBox; ;
+            SourceVM.OutputFormatItem.CbxDCGSItem = this.CbxDCGS.SelectedItem as GlobalComboBox;
             // Any state other than the file-size button being checked counts as bitrate mode, so
             // CompressionRatioModel is never chosen here, and that case returns null.
             SourceVM.ModelType = RadFileSizeModels.IsChecked.GetValueOrDefault() ? AudioMergeModelType.FileSizeModel : AudioMergeModelType.BitRate;
@@ -406,14 +406,13 @@ namespace Cyleto.MvvM.View._3AudioMergeView
                     _3FileSize.OutFormat = this.CbxDCGS.SelectedItem as GlobalComboBox;              
                      // DesiredSize is the slider fraction of Size, in the same units as Size; the
                      // typed MB value is not used here and is only kept as NumberTbxValue.
-                     double i = SourceVM.Size * slider.Value;
-                    var aa = i;
-                    _3FileSize.DesiredSize = i;
-                    var ss = SourceVM.Duration.TotalSeconds;
+                     double desiredSize = SourceVM.Size * slider.Value;
+                    _3FileSize.DesiredSize = desiredSize;
+                    var seconds = SourceVM.Duration.TotalSeconds;
                     // Bytes times 8, over seconds, over 1000 gives kbps, truncated: 5,242,880
                     // bytes over 300 s is 41,943,040 / 300 / 1000 ≈ 139.8, stored as "139".
-                    var ff = aa * 8 / ss /1000;
-                    _3FileSize.DesiredBitRate = ((int)ff).ToString();
+                    var kbps = desiredSize * 8 / seconds /1000;
+                    _3FileSize.DesiredBitRate = ((int)kbps).ToString();
                     // SliderValue and NumberTbxValue are what Set_3AudioMergeItemVM restores when
                     // the window is opened again for this item.
                     _3FileSize.SliderValue = slider.Value;
@@ -445,13 +444,13 @@ namespace Cyleto.MvvM.View._3AudioMergeView
         {
             // Each preset button keeps its kbps value in Uid; a Uid that is not an integer leaves
             // BitRate unchanged.
-            RadioButton w = sender as RadioButton;
-            if (w != null)
+            RadioButton radioButton = sender as RadioButton;
+            if (radioButton != null)
             {
-                int i;
-                if (int.TryParse(w.Uid.ToString(), out i))
+                int kbps;
+                if (int.TryParse(radioButton.Uid.ToString(), out kbps))
                 {
-                    BitRate = i;
+                    BitRate = kbps;
                 }
             }
         }
