@@ -171,7 +171,7 @@ namespace Cyleto.MvvM.VM._3AudioMerge
         /// <summary>
         /// 记录原始类型，合并完成，再复制回来
         /// </summary>
-        public AudioMergeModelType SouModelType { get; set; }
+        public AudioMergeModelType SourceModelType { get; set; }
         
         public double CompressionRatio { get; set; }
 
