@@ -484,7 +484,7 @@ namespace Cyleto
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void TextBlock_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void TbxLink1_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             LinkHelperBase.OpenLink("https://baoku.360.cn/soft/show/appid/2000008225");
         }
