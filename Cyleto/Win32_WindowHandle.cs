@@ -61,7 +61,7 @@ public class Win32_WindowHandle
             if ((MainWindow.Pub_Initialize != null) && (MainWindow.Pub_Initialize.WindowState != WindowState.Minimized))
             {
                 // 应用程序(主窗体)中心点
-                Double[] Point0 = new Double[]
+                Double[] mainWindowCenter = new Double[]
                 {
                     MainWindow.Pub_Initialize.Top + (MainWindow.Pub_Initialize.Height / 2),
                     MainWindow.Pub_Initialize.Left + (MainWindow.Pub_Initialize.Width / 2)
@@ -72,8 +72,8 @@ public class Win32_WindowHandle
                 // centre at (400, 600), so a 200 by 300 child gets Top 300, Left 450. ActualHeight
                 // and ActualWidth are 0 before layout, which would put the child's corner at that
                 // centre.
-                win.Top = Point0[0] - (win.ActualHeight / 2);
-                win.Left = Point0[1] - (win.ActualWidth / 2);
+                win.Top = mainWindowCenter[0] - (win.ActualHeight / 2);
+                win.Left = mainWindowCenter[1] - (win.ActualWidth / 2);
             }
             else
             {
