@@ -23,7 +23,6 @@ public class RunAsAdministratorHelpBase
         WindowsPrincipal windowsPrincipal = new WindowsPrincipal(windowsIdentity);
         // The check uses the process token, so an administrator account running without elevation
         // returns false.
-        bool flag2 = windowsPrincipal.IsInRole(WindowsBuiltInRole.Administrator);
-        return flag2;
+        return windowsPrincipal.IsInRole(WindowsBuiltInRole.Administrator);
     }
 }
