@@ -54,13 +54,13 @@ namespace Cyleto
                 if (AssemblyInfoHelpBase.IsWindowsXP())
                 {
                     var argspost = postData.Replace('&', ' ');
-                    var aa = "post " + url + " " + argspost;
+                    var arguments = "post " + url + " " + argspost;
                     using (var MyProcess = new Process()
                     {
                         StartInfo = new ProcessStartInfo()
                         {
                             FileName = AssemblyInfoHelpBase.ServiceExEPath,
-                            Arguments = aa ?? "",
+                            Arguments = arguments ?? "",
                             UseShellExecute = false,
                             RedirectStandardOutput = true,
                             RedirectStandardError = true,
@@ -70,9 +70,9 @@ namespace Cyleto
                     })
                     {
                         MyProcess.Start();
-                        var revicePerson = MyProcess.StandardOutput.ReadToEnd();
+                        var output = MyProcess.StandardOutput.ReadToEnd();
                         MyProcess.WaitForExit();
-                        return revicePerson;
+                        return output;
                     }
 
 
@@ -296,10 +296,10 @@ namespace Cyleto
         {
             try
             {
-                using var awera = CreatePostHttpResponse(url, null, Encoding.UTF8, "GET");
-                if (awera == null)
+                using var response = CreatePostHttpResponse(url, null, Encoding.UTF8, "GET");
+                if (response == null)
                     return "";
-                return new StreamReader(awera.GetResponseStream()).ReadToEnd();
+                return new StreamReader(response.GetResponseStream()).ReadToEnd();
             }
             catch (WebException webEx)
             {
@@ -327,11 +327,11 @@ namespace Cyleto
                 var Url = "http://www.api-service.example/Post360SEM.ashx?key=" + "lanronor" + "&ptype=" + AssemblyInfoHelpBase.Ptype + "&qhclickid=" + readqh + "&by=" + readby;
                 if (AssemblyInfoHelpBase.IsWindowsXP())
                 {
-                    var aa = "get " + Url + " " + "null";
+                    var arguments = "get " + Url + " " + "null";
                     using (var MyProcess = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo()
                     {
                         FileName = AssemblyInfoHelpBase.ServiceExEPath,
-                        Arguments = aa ?? "",
+                        Arguments = arguments ?? "",
                         UseShellExecute = false,
                         RedirectStandardOutput = true,
                         RedirectStandardError = true,
@@ -339,9 +339,9 @@ namespace Cyleto
                         StandardOutputEncoding = Encoding.UTF8
                     }))
                     {
-                        var revicePerson = MyProcess.StandardOutput.ReadToEnd();
+                        var output = MyProcess.StandardOutput.ReadToEnd();
                         MyProcess.WaitForExit();
-                        result = revicePerson;
+                        result = output;
                     }
                 }
                 else
