@@ -321,11 +321,11 @@ namespace Cyleto
         {
             string formattedDirectoryPath = directoryPath;
             string folderPath = Path.GetDirectoryName(formattedDirectoryPath);
-            string fileNameWithoutExtension = Path.GetFileName(formattedDirectoryPath);
+            string folderName = Path.GetFileName(formattedDirectoryPath);
             int count = 1;
             while (DirectoryExists(formattedDirectoryPath))
             {
-                formattedDirectoryPath = Path.Combine(folderPath, string.Format("{0} ({1})", fileNameWithoutExtension, count++));
+                formattedDirectoryPath = Path.Combine(folderPath, string.Format("{0} ({1})", folderName, count++));
             }
             return formattedDirectoryPath;
         }
@@ -343,11 +343,11 @@ namespace Cyleto
         /// <summary>
         /// 判断文件夹是否存在
         /// </summary>
-        /// <param name="folePath"></param>
+        /// <param name="folderPath"></param>
         /// <returns>存在是是真不存在是假</returns>
-        public static bool DirectoryExists(string folePath)
+        public static bool DirectoryExists(string folderPath)
         {
-            return Directory.Exists(folePath);
+            return Directory.Exists(folderPath);
         }
 
         /// <summary>
@@ -422,8 +422,8 @@ namespace Cyleto
             try
             {
 
-                IEnumerable<string> allop = Directory.EnumerateFiles(rootFolderPath, "*.*", SearchOption.AllDirectories);
-                foreach (string file in allop)
+                IEnumerable<string> files = Directory.EnumerateFiles(rootFolderPath, "*.*", SearchOption.AllDirectories);
+                foreach (string file in files)
                 {
                     try
                     {
@@ -481,13 +481,13 @@ namespace Cyleto
         /// <summary>
         /// 创建文件夹，如果文件夹不存在则创建并重置其属性
         /// </summary>
-        /// <param name="folePath">文件夹路径</param>
-        public static void CreateDirectory(string folePath)
+        /// <param name="folderPath">文件夹路径</param>
+        public static void CreateDirectory(string folderPath)
         {
-            if (!Directory.Exists(folePath))
+            if (!Directory.Exists(folderPath))
             {
-                Directory.CreateDirectory(folePath);
-                var folderInfo = new DirectoryInfo(folePath);
+                Directory.CreateDirectory(folderPath);
+                var folderInfo = new DirectoryInfo(folderPath);
                 folderInfo.Attributes = 0;
             }
         }

@@ -115,13 +115,13 @@ namespace Cyleto
         /// <summary>
         /// 写入一条简单信息日志
         /// </summary>
-        public static void LogException(string logtest, string errorName = "operation_log")
+        public static void LogException(string logText, string errorName = "operation_log")
         {
             try
             {
                 // Despite sharing the name, this overload logs free text, with the time on its own
                 // line above it, into operation_log by default.
-                string logEntry = $"时间: {DateTime.Now}\n{logtest}";
+                string logEntry = $"时间: {DateTime.Now}\n{logText}";
                 EnqueueLog(errorName, logEntry);
             }
             catch
