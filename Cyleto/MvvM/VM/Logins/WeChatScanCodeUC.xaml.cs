@@ -76,22 +76,22 @@ namespace Cyleto.MvvM.VM.Logins
                 };
                 System.Windows.Forms.Panel p = new System.Windows.Forms.Panel();
                 GridQR.Children.Add(windowsFormsHost);
-                string dir2 = System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                string subDir2 = "Geckofx\\DefaultProfile\\cert8.db";
-                string path2 = System.IO.Path.Combine(dir2, subDir2);
+                string localAppDataDir = System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                string certSubPath = "Geckofx\\DefaultProfile\\cert8.db";
+                string certPath = System.IO.Path.Combine(localAppDataDir, certSubPath);
                 try
                 {
-                    string ceFile = AssemblyInfoHelpBase.BaseDirectory;
-                    ceFile = System.IO.Path.Combine(ceFile, "Tool\\cert8.db");
-                    if (File.Exists(ceFile))
+                    string bundledCertFile = AssemblyInfoHelpBase.BaseDirectory;
+                    bundledCertFile = System.IO.Path.Combine(bundledCertFile, "Tool\\cert8.db");
+                    if (File.Exists(bundledCertFile))
                     {
-                        if (File.Exists(path2))
+                        if (File.Exists(certPath))
                         {
-                            File.Copy(ceFile, path2, true);
+                            File.Copy(bundledCertFile, certPath, true);
                         }
                         else
                         {
-                            File.Copy(ceFile, path2);
+                            File.Copy(bundledCertFile, certPath);
                         }
                     }
                 }
@@ -129,13 +129,13 @@ namespace Cyleto.MvvM.VM.Logins
                         {
                             if (browser_wxcode.Document != null && browser_wxcode.Document.Images.Length > 0)
                             {
-                                string strxmlnode = browser_wxcode.Document.Images[0].OuterHtml;
-                                if (!string.IsNullOrEmpty(strxmlnode))
+                                string imageHtml = browser_wxcode.Document.Images[0].OuterHtml;
+                                if (!string.IsNullOrEmpty(imageHtml))
                                 {
-                                    string[] matchs = GetHtmlImageUrlList(strxmlnode);
-                                    if (matchs != null && matchs.Length > 0)
+                                    string[] imageUrls = GetHtmlImageUrlList(imageHtml);
+                                    if (imageUrls != null && imageUrls.Length > 0)
                                     {
-                                        src = "http://open.weixin.qq.com" + matchs[0];
+                                        src = "http://open.weixin.qq.com" + imageUrls[0];
                                         browser_wxcode2.Navigate(src);
                                     }
                                 }
@@ -188,19 +188,19 @@ namespace Cyleto.MvvM.VM.Logins
             if (!string.IsNullOrEmpty(code))
             {
                 //通过code获取微信用户的token
-                string returnResult = HttpHelper.Get($"https://api.weixin.qq.com/sns/oauth2/access_token?appid={AppID}&secret={AppSecret}&code={code}&grant_type=authorization_code");
-                if (!string.IsNullOrEmpty(returnResult))
+                string tokenResult = HttpHelper.Get($"https://api.weixin.qq.com/sns/oauth2/access_token?appid={AppID}&secret={AppSecret}&code={code}&grant_type=authorization_code");
+                if (!string.IsNullOrEmpty(tokenResult))
                 {
-                    OAuth_Token oAuth_Token = JsonConvert.DeserializeObject<OAuth_Token>(returnResult);
+                    OAuth_Token oAuth_Token = JsonConvert.DeserializeObject<OAuth_Token>(tokenResult);
                     if (string.IsNullOrWhiteSpace(oAuth_Token.openid))
                     {
                         return;
                     }
                     //获取用户信息
-                    string returnResult1 = HttpHelper.Get($"https://api.weixin.qq.com/sns/userinfo?access_token={oAuth_Token.access_token}&openid={oAuth_Token.openid}");
-                    if (!string.IsNullOrEmpty(returnResult1))
+                    string userInfoResult = HttpHelper.Get($"https://api.weixin.qq.com/sns/userinfo?access_token={oAuth_Token.access_token}&openid={oAuth_Token.openid}");
+                    if (!string.IsNullOrEmpty(userInfoResult))
                     {
-                        OAuth_UserInfo userInfo = JsonConvert.DeserializeObject<OAuth_UserInfo>(returnResult1);
+                        OAuth_UserInfo userInfo = JsonConvert.DeserializeObject<OAuth_UserInfo>(userInfoResult);
                         string devicecode = AssemblyInfoHelpBase.DeviceCode;
                         var parameters = new Dictionary<string, string> { { "openid", userInfo.openid }, { "code", devicecode }, { "username", userInfo.nickname }, { "logintype", "2" }, { "key", "YOUR_LOGIN_KEY" }, { "by", "15" }, { "ptype", AssemblyInfoHelpBase.Ptype } };
                         try
