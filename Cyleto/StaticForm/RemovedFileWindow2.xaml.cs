@@ -16,10 +16,10 @@ namespace Cyleto.StaticForm
         public RemovedFileWindow2()
         {
             InitializeComponent();
-            this.Loaded += RemovedFileWindow_Loaded;
+            this.Loaded += RemovedFileWindow2_Loaded;
         }
 
-        private void RemovedFileWindow_Loaded(object sender, RoutedEventArgs e)
+        private void RemovedFileWindow2_Loaded(object sender, RoutedEventArgs e)
         {
                 Win32_WindowHandle.CenterWindowToTarget(this);
         }

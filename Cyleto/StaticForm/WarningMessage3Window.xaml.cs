@@ -1,7 +1,7 @@
 /*
  * Warning dialog that lists messages, laid out the same as WarningMessage2Window. The list passed
  * in is kept in StringsArray until the window loads. The handler named
- * WarningMessage2Window_Loaded then centres the window and fills the read-only text box. The
+ * WarningMessage3Window_Loaded then centres the window and fills the read-only text box. The
  * question-mark button opens its popup only while hovered.
  */
 using resourcelibrary;
@@ -21,11 +21,11 @@ namespace Cyleto.StaticForm
         {
             InitializeComponent();
             this.StringsArray = strings;
-            this.Loaded += WarningMessage2Window_Loaded;
+            this.Loaded += WarningMessage3Window_Loaded;
 
         }
 
-        private void WarningMessage2Window_Loaded(object sender, RoutedEventArgs e)
+        private void WarningMessage3Window_Loaded(object sender, RoutedEventArgs e)
         {
                 Win32_WindowHandle.CenterWindowToTarget(this);
 
