@@ -766,12 +766,12 @@ namespace Cyleto
                                 Match match = Regex.Match(data, @"time=(\d{2}:\d{2}:\d{2}\.\d{2})");
                                 if (match.Success)
                                 {
-                                    if (TimeSpan.TryParse(match.Groups[1].Value, out TimeSpan currenTime))
+                                    if (TimeSpan.TryParse(match.Groups[1].Value, out TimeSpan currentTime))
                                     {
                                         if (itemVM.Duration.TotalSeconds > 0)
                                         {
-                                            double patch = 50 + ((currenTime.TotalSeconds / itemVM.Duration.TotalSeconds) * 50);
-                                            itemVM.Progress = Math.Min(100, Math.Round(patch, 2));
+                                            double progress = 50 + ((currentTime.TotalSeconds / itemVM.Duration.TotalSeconds) * 50);
+                                            itemVM.Progress = Math.Min(100, Math.Round(progress, 2));
                                         }
                                         else
                                         {
@@ -1104,12 +1104,12 @@ namespace Cyleto
                             Match match = Regex.Match(data, @"time=(\d{2}:\d{2}:\d{2}\.\d{2})");
                             if (match.Success)
                             {
-                                if (TimeSpan.TryParse(match.Groups[1].Value, out TimeSpan currenTime))
+                                if (TimeSpan.TryParse(match.Groups[1].Value, out TimeSpan currentTime))
                                 {
                                     if (itemVM.Duration.TotalSeconds > 0)
                                     {
-                                        double patch = 50 + ((currenTime.TotalSeconds / itemVM.Duration.TotalSeconds) * 50);
-                                        itemVM.Progress = Math.Min(100, Math.Round(patch, 2));
+                                        double progress = 50 + ((currentTime.TotalSeconds / itemVM.Duration.TotalSeconds) * 50);
+                                        itemVM.Progress = Math.Min(100, Math.Round(progress, 2));
                                     }
                                     else
                                     {
@@ -1585,12 +1585,12 @@ namespace Cyleto
                                 Match match = Regex.Match(data, @"time=(\d{2}:\d{2}:\d{2}\.\d{2})");
                                 if (match.Success)
                                 {
-                                    if (TimeSpan.TryParse(match.Groups[1].Value, out TimeSpan currenTime))
+                                    if (TimeSpan.TryParse(match.Groups[1].Value, out TimeSpan currentTime))
                                     {
                                         if (itemVM.Duration.TotalSeconds > 0)
                                         {
-                                            double patch = 50 + ((currenTime.TotalSeconds / itemVM.Duration.TotalSeconds) * 50);
-                                            On2ProgressChanged?.Invoke(Math.Min(100, Math.Round(patch, 2)));
+                                            double progress = 50 + ((currentTime.TotalSeconds / itemVM.Duration.TotalSeconds) * 50);
+                                            On2ProgressChanged?.Invoke(Math.Min(100, Math.Round(progress, 2)));
                                         }
                                         else
                                         {
@@ -1930,12 +1930,12 @@ namespace Cyleto
                                 Match match = Regex.Match(data, @"time=(\d{2}:\d{2}:\d{2}\.\d{2})");
                                 if (match.Success)
                                 {
-                                    if (TimeSpan.TryParse(match.Groups[1].Value, out TimeSpan currenTime))
+                                    if (TimeSpan.TryParse(match.Groups[1].Value, out TimeSpan currentTime))
                                     {
                                         if (itemVM.Duration.TotalSeconds > 0)
                                         {
-                                            double patch = 50 + ((currenTime.TotalSeconds / itemVM.Duration.TotalSeconds) * 50);
-                                            itemVM.Progress = Math.Min(100, Math.Round(patch, 2));
+                                            double progress = 50 + ((currentTime.TotalSeconds / itemVM.Duration.TotalSeconds) * 50);
+                                            itemVM.Progress = Math.Min(100, Math.Round(progress, 2));
                                         }
                                         else
                                         {
