@@ -297,8 +297,7 @@ namespace Cyleto
                 // exit code is read.
                 process.WaitForExit();
 
-                int exitCode = process.ExitCode;
-                return exitCode;
+                return process.ExitCode;
             }
             catch (Exception ex)
             {
@@ -924,7 +923,7 @@ namespace Cyleto
                 outfilePath = FileHelpBase.ReFileName(outfilePath);
                 // Model type 0 passes CompressionRatio straight to -q:a as an encoder quality,
                 // adds -ar 8000 for AMR, and sets no channel or bitrate options.
-                if ((int)itemVM.ModelType == 0)
+                if (itemVM.ModelType == AudioMergeModelType.CompressionRatioModel)
                 {
                     builder.Append($" -q:a {itemVM.CompressionRatio} ");
                     if (itemVM.OutputFormatItem.CbxDCGSItem.Note.ToUpper() == "AMR")
@@ -1196,12 +1195,12 @@ namespace Cyleto
         /// <summary>
         /// 拼接aai音频
         /// </summary>
-        /// <param name="inputVideoPath"></param>
+        /// <param name="listFilePath"></param>
         /// <param name="outputAiffPath"></param>
         /// <returns></returns>
-        public static int ExtractAndConvertAIFF(string inputVideoPath, string outputAiffPath)
+        public static int ExtractAndConvertAIFF(string listFilePath, string outputAiffPath)
         {
-            // Runs the concat demuxer over the list file at inputVideoPath and writes big-endian
+            // Runs the concat demuxer over the list file at listFilePath and writes big-endian
             // 16-bit PCM (AIFF's sample format) to outputAiffPath. Returns the exit code, or -1
             // when the process does not start or anything throws; the exception itself is not
             // reported.
@@ -1210,7 +1209,7 @@ namespace Cyleto
                 ProcessStartInfo startInfo = new ProcessStartInfo
                 {
                     FileName = System.IO.Path.Combine(AssemblyInfoHelpBase.FfmpegToolPath, "ffmpeg.exe"),
-                    Arguments = " -f concat -safe 0 -i \"" + inputVideoPath + "\" -acodec pcm_s16be " + CPUNumberProcessorsStr() + "  -y \"" + outputAiffPath + "\"",
+                    Arguments = " -f concat -safe 0 -i \"" + listFilePath + "\" -acodec pcm_s16be " + CPUNumberProcessorsStr() + "  -y \"" + outputAiffPath + "\"",
                     RedirectStandardOutput = true,
                     UseShellExecute = false,
                     CreateNoWindow = true,
@@ -1242,11 +1241,11 @@ namespace Cyleto
         /// parameters across entries, which this normalisation provides. The last exit code is
         /// returned, so 0 means every entry converted.
         /// </summary>
-        public static int ExtractAndConvertAIFFConcat(string aiffPath)
+        public static int ExtractAndConvertAIFFConcat(string listFilePath)
         {
             int exitCode = -1;
             int index = 1;
-            string[] files = System.IO.File.ReadAllLines(aiffPath);
+            string[] files = System.IO.File.ReadAllLines(listFilePath);
             List<string> tempFilePathList = new List<string>();
             if (files != null || (files != null && files.Length < 0))
             {
@@ -1262,7 +1261,7 @@ namespace Cyleto
                     fileStr = fileStr.Replace("'\\''", "'");
                     // index starts at 1 and advances once per line, so the temporary files are
                     // converted_1.aiff, converted_2.aiff and so on, beside the list file.
-                    var tempPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(aiffPath), $"converted_{index}.aiff");
+                    var tempPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(listFilePath), $"converted_{index}.aiff");
                     StringBuilder builder = new StringBuilder();
                     builder.Append(" -i \"" + fileStr + "\" -ar 44100 -ac 2 -sample_fmt s16 " + other + " " + CPUNumberProcessorsStr() + " -y \"" + tempPath + "\"");
                     ProcessStartInfo startInfo = new ProcessStartInfo
@@ -1294,7 +1293,7 @@ namespace Cyleto
                 // Deletes every file in the list's folder whose name does not start with
                 // converted_ (case-insensitive). That includes the original list file and any
                 // source files stored in the same folder; only the converted outputs survive.
-                var directoryFiles = System.IO.Directory.EnumerateFiles(System.IO.Path.GetDirectoryName(aiffPath), "*.*").ToList();
+                var directoryFiles = System.IO.Directory.EnumerateFiles(System.IO.Path.GetDirectoryName(listFilePath), "*.*").ToList();
                 if (directoryFiles != null)
                 {
                     foreach (var item in directoryFiles)
@@ -1308,7 +1307,7 @@ namespace Cyleto
                 // The list is recreated without a byte-order mark, so its first line starts
                 // directly with the file directive. Each single quote in a path is written as
                 // '\'' (close the quote, escaped quote, reopen the quote).
-                System.IO.File.WriteAllLines(aiffPath, tempFilePathList.Select(f => $"file '{f.Replace("'", "'\\''")}'"), new UTF8Encoding(false));
+                System.IO.File.WriteAllLines(listFilePath, tempFilePathList.Select(f => $"file '{f.Replace("'", "'\\''")}'"), new UTF8Encoding(false));
                 return exitCode;
             }
             return exitCode;
