@@ -153,12 +153,12 @@ namespace Cyleto
                 // FirstOrDefault yields 0 when the channel count is absent, and the row's last
                 // channel count is used instead; in the example above 2 is not in {1}, so the
                 // result is 8000 Hz, mono, 24 kbps.
-                var modifiedConfig = validConfig.Channels.Where(w => w == channels).FirstOrDefault() == 0 ? validConfig.Channels.Last() : channels;
+                var fixedChannels = validConfig.Channels.Where(w => w == channels).FirstOrDefault() == 0 ? validConfig.Channels.Last() : channels;
                 // The row was chosen because it lists the bitrate, so the input bitrate is kept.
                 // The Last() branch runs only for a bitrate of 0: au with 44100 Hz, 1 channel and
                 // 0 picks the 8000 row and yields 8000, 1, 0.
                 itemModels = new ConfigOptionItemModels(
-                    validConfig.SampleRate, modifiedConfig,
+                    validConfig.SampleRate, fixedChannels,
                     validConfig.BitRates.Where(w => w == bitrate).FirstOrDefault() == 0 ? validConfig.BitRates.Last() : bitrate);
             }
             else

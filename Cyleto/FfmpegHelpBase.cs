@@ -202,7 +202,7 @@ namespace Cyleto
         /// 转码AIFF格式文件
         /// </summary>
         /// <returns></returns>
-        public static int ExtractMIDAndConvertAudioWav(string inputVideoPath, string outputAiffPath)
+        public static int ExtractMIDAndConvertAudioWav(string inputVideoPath, string outputWavPath)
         {
             // Decodes the input into 16-bit little-endian PCM WAV at 44.1 kHz stereo and returns
             // ffmpeg's exit code (0 on success), or -1 when Process.Start returns null. On an
@@ -213,7 +213,7 @@ namespace Cyleto
                 ProcessStartInfo startInfo = new ProcessStartInfo
                 {
                     FileName = System.IO.Path.Combine(AssemblyInfoHelpBase.FfmpegToolPath, "ffmpeg.exe"),
-                    Arguments = "-i \"" + inputVideoPath + "\" -y -f wav -acodec pcm_s16le -ar 44100 -ac 2 " + CPUNumberProcessorsStr() + " \"" + outputAiffPath + "\"",
+                    Arguments = "-i \"" + inputVideoPath + "\" -y -f wav -acodec pcm_s16le -ar 44100 -ac 2 " + CPUNumberProcessorsStr() + " \"" + outputWavPath + "\"",
                     RedirectStandardOutput = true,
                     UseShellExecute = false,
                     CreateNoWindow = true,

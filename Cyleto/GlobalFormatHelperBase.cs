@@ -90,10 +90,10 @@ public static class GlobalFormatHelperBase
             actualTime = epoch.AddSeconds(timestamp).ToLocalTime();
         }
 
-        var day_hr = DateTime.Today;
-        day_hr.AddDays(-1);
+        var today = DateTime.Today;
+        today.AddDays(-1);
 
-        if (actualTime.Date == day_hr)//判断通过条件
+        if (actualTime.Date == today)//判断通过条件
         {
             return true;
         }

@@ -17,13 +17,13 @@ namespace Cyleto.MvvM.VM._1AudioConversion
         public _1AudioConversionItemVM GetObcHashCode(string hashCode)
         {
             if (Obc == null || Obc?.Count <= 0) return null;
-            return Obc.FirstOrDefault(new System.Func<_1AudioConversionItemVM, bool>(w => { return w.HashCode == hashCode; }));
+            return Obc.FirstOrDefault(w => w.HashCode == hashCode);
         }
 
-        public void SetObcIsSelect(bool b)
+        public void SetObcIsSelect(bool isSelect)
         {
             if (Obc == null || Obc?.Count <= 0) return;
-            Obc.ToList().ForEach(new System.Action<_1AudioConversionItemVM>(w => { w.IsSelect = b; }));
+            Obc.ToList().ForEach(w => { w.IsSelect = isSelect; });
         }
 
         internal void SetProgressValue( _1AudioConversionItemVM itemVM, double progress)
