@@ -779,7 +779,7 @@ namespace Cyleto.MvvM.View
         }
 
         /// <summary>
-        /// 后台逐个添加文件：去重、SetDecryptionArray、GetFfprobe、生成行；完成后在界面线程加入列表并提示无法添加和重复的文件。
+        /// 后台逐个添加文件：去重、GetDecodedFilePath、GetFfprobe、生成行；完成后在界面线程加入列表并提示无法添加和重复的文件。
         /// </summary>
         public void AddFile(string[] fileArray)
         {
@@ -887,16 +887,16 @@ namespace Cyleto.MvvM.View
                         continue;
                     }
                     bool IsValidFormat;
-                    string outputFile = AudioFormatHelpBase.SetDecryptionArray(item, out IsValidFormat);
+                    string outputFile = AudioFormatHelpBase.GetDecodedFilePath(item, out IsValidFormat);
                     if (string.IsNullOrWhiteSpace(outputFile))
                     {
                         ErrorMsgArray.Add(item ?? "");
                         continue;
                     }
-                    var jsonFilePath = FfmpegHelpBase.GetFfprobe(outputFile, out string outJsonFilePath);
-                    if (File.Exists(jsonFilePath))
+                    var ffprobeJsonPath = FfmpegHelpBase.GetFfprobe(outputFile, out string jsonPathToDelete);
+                    if (File.Exists(ffprobeJsonPath))
                     {
-                        var tempHashCodeItem = SetAdd_3AudioMergeItemVM(jsonFilePath, item, outputFile);
+                        var tempHashCodeItem = SetAdd_3AudioMergeItemVM(ffprobeJsonPath, item, outputFile);
                         if (tempHashCodeItem == null)
                         {
                             ErrorMsgArray.Add(item ?? "");
@@ -916,7 +916,7 @@ namespace Cyleto.MvvM.View
                         AddFileIndex++;
                         try
                         {
-                            File.Delete(outJsonFilePath);
+                            File.Delete(jsonPathToDelete);
                         }
                         catch
                         {

@@ -45,10 +45,10 @@ namespace Cyleto.MvvM.VM._2AudioCombined
         {
             return AudioInformationItem;
         }
-        public void SetObcIsSelect(bool b)
+        public void SetObcIsSelect(bool isSelect)
         {
             if (Obc == null || Obc?.Count <= 0) return;
-            Obc.ToList().ForEach(w => w.IsSelect = b);
+            Obc.ToList().ForEach(w => w.IsSelect = isSelect);
         }
 
         public void SetObcOrderBy()

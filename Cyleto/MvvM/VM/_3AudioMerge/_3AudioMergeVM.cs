@@ -17,13 +17,13 @@ namespace Cyleto.MvvM.VM._3AudioMerge
         public _3AudioMergeItemVM GetObcHashCode(string hashCode)
         {
             if (Obc == null || Obc?.Count <= 0) return null;
-            return Obc.FirstOrDefault(new System.Func<_3AudioMergeItemVM, bool>(w => { return w.HashCode == hashCode; }));
+            return Obc.FirstOrDefault(w => { return w.HashCode == hashCode; });
         }
 
-        public void SetObcIsSelect(bool b)
+        public void SetObcIsSelect(bool isSelect)
         {
             if (Obc == null || Obc?.Count <= 0) return;
-            Obc.ToList().ForEach(new System.Action<_3AudioMergeItemVM>(w => { w.IsSelect = b; }));
+            Obc.ToList().ForEach(w => { w.IsSelect = isSelect; });
         }
 
         internal void SetProgressValue( _3AudioMergeItemVM itemVM, double progress)

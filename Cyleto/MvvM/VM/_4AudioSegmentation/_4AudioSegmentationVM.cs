@@ -17,13 +17,13 @@ namespace Cyleto.MvvM.VM._4AudioSegmentation
         public _4AudioSegmentationItemVM GetObcHashCode(string hashCode)
         {
             if (Obc == null || Obc?.Count <= 0) return null;
-            return Obc.FirstOrDefault(new System.Func<_4AudioSegmentationItemVM, bool>(w => { return w.HashCode == hashCode; }));
+            return Obc.FirstOrDefault(w => { return w.HashCode == hashCode; });
         }
 
         public void SetObcIsSelect(bool isSelect)
         {
             if (Obc == null || Obc?.Count <= 0) return;
-            Obc.ToList().ForEach(new System.Action<_4AudioSegmentationItemVM>(w => { w.IsSelect = isSelect; }));
+            Obc.ToList().ForEach(w => { w.IsSelect = isSelect; });
         }
 
         internal void SetProgressValue( _4AudioSegmentationItemVM itemVM, double progress)
