@@ -109,7 +109,7 @@ namespace Cyleto
         /// <summary>
         /// 返回用于解析和转换的文件路径；silk 格式先解码成 mp3（special 为 true）。返回空表示文件不能添加。
         /// </summary>
-        public static string SetDecryptionArray(string path, out bool special)
+        public static string GetDecodedFilePath(string path, out bool special)
         {
             special = false;
             if (!File.Exists(path)) return string.Empty;
@@ -119,7 +119,7 @@ namespace Cyleto
                 special = true;
                 try
                 {
-                    return SilkDecoderHelpBase.DecodeSilkToWav(path) ?? string.Empty;
+                    return SilkDecoderHelpBase.DecodeSilkToMp3(path) ?? string.Empty;
                 }
                 catch (Exception ex)
                 {

@@ -24,10 +24,10 @@ namespace Cyleto
                 {
                     Directory.CreateDirectory(temps);
                 }
-                FileHelpBase.SetReadOnly(temps);
+                FileHelpBase.ClearReadOnly(temps);
 
                 var app_SettingFile = Path.Combine(temps, UserFileName);
-                FileHelpBase.SetReadOnlyFile(app_SettingFile);
+                FileHelpBase.ClearReadOnlyFile(app_SettingFile);
 
                 // Overwrites any previous content completely. Nothing is merged with what was
                 // stored before.

@@ -417,7 +417,7 @@ namespace Cyleto
         }
 
 
-        public static void SetReadOnly(string rootFolderPath)
+        public static void ClearReadOnly(string rootFolderPath)
         {
             try
             {
@@ -566,7 +566,7 @@ namespace Cyleto
 
         }
 
-        internal static void SetReadOnlyFile(string filePath)
+        internal static void ClearReadOnlyFile(string filePath)
         {
             try
             {

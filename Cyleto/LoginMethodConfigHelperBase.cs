@@ -24,10 +24,10 @@ namespace Cyleto
                 {
                     Directory.CreateDirectory(temps);
                 }
-                FileHelpBase.SetReadOnly(temps);
+                FileHelpBase.ClearReadOnly(temps);
 
                 var app_SettingFile = Path.Combine(temps, UserFileName);
-                FileHelpBase.SetReadOnlyFile(app_SettingFile);
+                FileHelpBase.ClearReadOnlyFile(app_SettingFile);
 
                 // Writes the complete text each time, replacing the previous login method.
                 File.WriteAllText(app_SettingFile, plainText, System.Text.Encoding.UTF8);

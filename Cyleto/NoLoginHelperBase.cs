@@ -26,7 +26,7 @@ namespace Cyleto
                 {
                     if (File.Exists(GlobaOpenVipGuidFilePath))
                     {
-                        FileHelpBase.SetReadOnlyFile(GlobaOpenVipGuidFilePath);
+                        FileHelpBase.ClearReadOnlyFile(GlobaOpenVipGuidFilePath);
                         var readAllText = File.ReadAllText(GlobaOpenVipGuidFilePath);
                         // Text of 32 or more characters is kept unchanged, so a valid identifier
                         // survives every call.

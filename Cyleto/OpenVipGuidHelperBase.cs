@@ -77,7 +77,7 @@ namespace Cyleto
                 var filePath = Path.Combine(temps, OpenVipGuidFileName);
                 if (File.Exists(filePath))
                 {
-                    FileHelpBase.SetReadOnlyFile(filePath);
+                    FileHelpBase.ClearReadOnlyFile(filePath);
                     File.Delete(filePath);
                 }
             }

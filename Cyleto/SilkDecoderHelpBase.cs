@@ -23,7 +23,7 @@ public class SilkDecoderHelpBase
     /// </summary>
     /// <param name="silkPath"></param>
     /// <returns></returns>
-    public static string? DecodeSilkToWav(string silkPath)
+    public static string? DecodeSilkToMp3(string silkPath)
     {
         string? mp3File = null;// mp3历史文件
 

@@ -41,7 +41,7 @@ namespace Cyleto
         /// <summary>
         /// 使用 GUID 的 N 格式生成唯一 ID
         /// </summary>
-        public static string Generate10DigitUniqueId()
+        public static string GenerateUniqueId()
         {
             try
             {

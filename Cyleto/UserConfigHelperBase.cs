@@ -24,10 +24,10 @@ namespace Cyleto
                 {
                     Directory.CreateDirectory(temps);
                 }
-                FileHelpBase.SetReadOnly(temps);
+                FileHelpBase.ClearReadOnly(temps);
 
                 var app_SettingFile = Path.Combine(temps, UserFileName);
-                FileHelpBase.SetReadOnlyFile(app_SettingFile);
+                FileHelpBase.ClearReadOnlyFile(app_SettingFile);
 
                 // Replaces the whole file with the given text, stored unchanged as UTF-8.
                 File.WriteAllText(app_SettingFile, plainText, System.Text.Encoding.UTF8);

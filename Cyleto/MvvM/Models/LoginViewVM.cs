@@ -71,7 +71,7 @@ namespace Cyleto.MvvM.Models
             if(phoneUC == null)
             {
                 phoneUC = new PhoneUC();
-                phoneUC.ScanCodeSuccessChange += () =>
+                phoneUC.LoginSuccessChange += () =>
                 {
                     //保存设置文件
                     SettingsDefaultHelpBase.IsLogin = true;

@@ -587,7 +587,7 @@ namespace Cyleto.MvvM.View
         }
 
         /// <summary>
-        /// 在后台逐个解析文件（SetDecryptionArray、GetFfprobe），新行在全部完成后一起加入 VM.Obc，
+        /// 在后台逐个解析文件（GetDecodedFilePath、GetFfprobe），新行在全部完成后一起加入 VM.Obc，
         /// 然后列出不能添加和重复的文件
         /// </summary>
         public void AddFile(string[] fileArray)
@@ -623,7 +623,7 @@ namespace Cyleto.MvvM.View
                         DuplicateMsgArray.Add(item);
                         continue;
                     }
-                    string outputFile = AudioFormatHelpBase.SetDecryptionArray(item, out bool IsValidFormat);
+                    string outputFile = AudioFormatHelpBase.GetDecodedFilePath(item, out bool IsValidFormat);
                     if (string.IsNullOrWhiteSpace(outputFile))
                     {
                         ErrorMsgArray.Add(item ?? "");

@@ -519,7 +519,7 @@ namespace Cyleto.MvvM.View
         }
 
         /// <summary>
-        /// 后台逐个解码（SetDecryptionArray）、探测（GetFfprobe）成行；重复的和不能添加的文件结束后提示。
+        /// 后台逐个解码（GetDecodedFilePath）、探测（GetFfprobe）成行；重复的和不能添加的文件结束后提示。
         /// 新行排在列表最后，序号接在后面。
         /// </summary>
         private void AddFileArray(List<string> fileArray)
@@ -550,7 +550,7 @@ namespace Cyleto.MvvM.View
                         DuplicateMsgArray.Add(item);
                         continue;
                     }
-                    string outputFile = AudioFormatHelpBase.SetDecryptionArray(item, out bool IsValidFormat);
+                    string outputFile = AudioFormatHelpBase.GetDecodedFilePath(item, out bool IsValidFormat);
                     if (string.IsNullOrWhiteSpace(outputFile))
                     {
                         ErrorMsgArray.Add(item ?? "");

@@ -360,7 +360,7 @@ namespace Cyleto.MvvM.View
                     {
                         if (File.Exists(item.FilePath))
                         {
-                            FileHelpBase.SetReadOnly(Path.GetDirectoryName(item.FilePath));
+                            FileHelpBase.ClearReadOnly(Path.GetDirectoryName(item.FilePath));
                         }
                         // LoadFromFile receives the source so it can see cancellation. The token
                         // is checked again right after, so a click during loading ends the item as
@@ -511,7 +511,7 @@ namespace Cyleto.MvvM.View
         private void BtnAddFile_Click(object sender, RoutedEventArgs e)
         {
             // The dialog filter offers the lyric patterns from AudioFormatHelpBase.LyricsFilterItem
-            // plus an all-files option. AddFile puts any picked file for which SetDecryptionArray
+            // plus an all-files option. AddFile puts any picked file for which GetDecodedFilePath
             // returns a blank name into the error list.
             string filefilter = $@"歌词文件|{AudioFormatHelpBase.LyricsFilterItem}|所有文件|*.*";
 
@@ -710,7 +710,7 @@ namespace Cyleto.MvvM.View
                             {
                                 if (File.Exists(tempHashCodeItem.FilePath))
                                 {
-                                    FileHelpBase.SetReadOnly(Path.GetDirectoryName(tempHashCodeItem.FilePath));
+                                    FileHelpBase.ClearReadOnly(Path.GetDirectoryName(tempHashCodeItem.FilePath));
                                 }
                                 loadedLyrics = krcLyrics.LoadFromFile(tempHashCodeItem.FilePath, tempHashCodeItem.Cts);
                                 if (tempHashCodeItem.Cts.Token.IsCancellationRequested)
@@ -1076,7 +1076,7 @@ namespace Cyleto.MvvM.View
 
                     // A blank return value puts the path in the error list. isSpecialFormat is stored on
                     // the row as SpecialFormat.
-                    string FileMainName = AudioFormatHelpBase.SetDecryptionArray(item, out bool isSpecialFormat);
+                    string FileMainName = AudioFormatHelpBase.GetDecodedFilePath(item, out bool isSpecialFormat);
                     if (string.IsNullOrWhiteSpace(FileMainName))
                     {
                         ErrorMsgArray.Add(item ?? "");
@@ -1334,7 +1334,7 @@ namespace Cyleto.MvvM.View
                         continue;
                     }
 
-                    string FileMainName = AudioFormatHelpBase.SetDecryptionArray(item, out bool isSpecialFormat);
+                    string FileMainName = AudioFormatHelpBase.GetDecodedFilePath(item, out bool isSpecialFormat);
                     if (string.IsNullOrWhiteSpace(FileMainName))
                     {
                         ErrorMsgArray.Add(item ?? "");

@@ -26,8 +26,8 @@ namespace Cyleto.MvvM.VM.Logins
         private string VerificationPhone;
         private CultureInfo _previousInputLanguage;
         private InputLanguageManager _inputLanguageManager;
-        public delegate void ScanCodeSuccessEventHandler();
-        public event ScanCodeSuccessEventHandler ScanCodeSuccessChange;
+        public delegate void LoginSuccessEventHandler();
+        public event LoginSuccessEventHandler LoginSuccessChange;
         public delegate void FailureEventHandler();
         public event FailureEventHandler FailureChange;
         public PhoneUC()
@@ -95,7 +95,7 @@ namespace Cyleto.MvvM.VM.Logins
                 };
                 UserConfigHelperBase.SetUserData(EncryptionHelperBase.Encrypt(JsonConvert.SerializeObject(uconfig)));
                 AssemblyInfoHelpBase.UserConfig = uconfig;
-                ScanCodeSuccessChange?.Invoke();
+                LoginSuccessChange?.Invoke();
             }
             else
             {
