@@ -38,13 +38,13 @@ namespace uninstStay
         /// <summary>
         /// 我的文档路径
         /// </summary>
-        public static string MyDocuments = setMyDocuments();
+        public static string MyDocuments = SetMyDocuments();
         /// <summary>
         /// 获取程序的漫游用户路径
         /// </summary>
-        public static string RoamingPath = _setRoamingPath();
+        public static string RoamingPath = SetRoamingPath();
 
-        private static string setMyDocuments()
+        private static string SetMyDocuments()
         {
             try
             {
@@ -97,7 +97,7 @@ namespace uninstStay
         /// 获取漫游用户目录路径
         /// </summary>
         /// <returns></returns>
-        private static string _setRoamingPath()
+        private static string SetRoamingPath()
         {
             //获取漫游用户路径
             string roamingPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), LocalData);
